@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace CroplandWpf.Components
+{
+  public interface IFocusableElement
+  {
+    void KeyboardFocus();
+  }
+}

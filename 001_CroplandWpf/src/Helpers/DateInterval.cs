@@ -1,0 +1,226 @@
+using System;
+
+namespace CroplandWpf.Helpers
+{
+    /// <summary>
+    /// Интервал дат
+    /// </summary>
+    public struct DateInterval
+    {
+        /// <summary>
+        /// Дата/время начала интервала
+        /// </summary>
+        public DateTime Date1;
+        /// <summary>
+        /// Дата/время окончания интервала
+        /// </summary>
+        public DateTime Date2;
+        /// <summary>
+        /// Формат строкового отображения интервала дат
+        /// </summary>
+        public string Format;
+
+        /// <summary>
+        /// The default format writes the month name in the current culture.
+        /// </summary>
+        public DateInterval(DateTime dt1, DateTime dt2, string format = "dd MMMM yyyy")
+        {
+            Date1 = dt1;
+            Date2 = dt2;
+            Format = format;
+        }
+        public string GetFormattedValue(string dateFormat)
+        {
+            // A null, empty or whitespace format falls back to the culture's default DateTime
+            // text.
+            string td1 = string.IsNullOrWhiteSpace(dateFormat) ? Date1.ToString() : Date1.ToString(dateFormat);
+            string td2 = string.IsNullOrWhiteSpace(dateFormat) ? Date2.ToString() : Date2.ToString(dateFormat);
+
+            return String.Format("{0} - {1}", td1, td2);
+        }
+
+        public override string ToString()
+        {
+            return String.Format("{0} - {1}", Date1.ToString(Format), Date2.ToString(Format));
+        }
+    }
+
+    public static class DateTimeHelper
+    {
+
+        /// <summary>
+        /// Ranges use local time and are inclusive: the end is 23:59:59 of the last day. A type not
+        /// listed leaves both outputs at default(DateTime).
+        /// </summary>
+        public static void GetInterval(DateIntervalType intervalType, out DateTime dateTime1, out DateTime dateTime2)
+        {
+            DateTime dt1 = default(DateTime);
+            DateTime dt2 = default(DateTime);
+
+            DateTime dtNow = DateTime.Now;
+            switch (intervalType)
+            {
+
+                case DateIntervalType.Today:
+
+                    dt1 = dtNow.Date;
+
+                    dt2 = dt1.AddDays(1).AddSeconds(-1);
+
+                    break;
+
+
+                case DateIntervalType.Yesterday:
+
+                    dt1 = dtNow.Date.AddDays(-1).Date;
+
+                    dt2 = dtNow.Date.AddSeconds(-1);
+
+                    break;
+
+
+                case DateIntervalType.ThisWeek:
+
+                    // Shifts by DayOfWeek and then adds a day, so the week runs Monday to Sunday.
+                    // Example: Wednesday the 10th (DayOfWeek 3) gives Monday the 7th 00:00 to
+                    // Sunday the 14th 23:59:59.
+                    dt1 = dtNow.Date.AddDays(-1 * (int)DateTime.Now.DayOfWeek).AddDays(1);
+
+                    dt2 = dtNow.Date.AddDays(7 - (int)dtNow.DayOfWeek).AddDays(1).AddSeconds(-1);
+
+                    break;
+
+
+                case DateIntervalType.ThisMonth:
+
+                    dt1 = new DateTime(dtNow.Year, dtNow.Month, 1);
+
+                    // AddMonths handles month length: from 1 February, one month minus a second is
+                    // the last day of February at 23:59:59.
+                    dt2 = dt1.AddMonths(1).AddSeconds(-1);
+
+                    break;
+
+
+                case DateIntervalType.LastMonth:
+
+                    dt1 = new DateTime(dtNow.Year, dtNow.Month, 1).AddMonths(-1);
+
+                    dt2 = new DateTime(dtNow.Year, dtNow.Month, 1).AddSeconds(-1);
+
+                    break;
+
+                case DateIntervalType.LastWeek:
+
+                    // Example: Wednesday the 10th gives 10 - 3 - 6 = Monday the 1st, ending Sunday
+                    // the 7th 23:59:59.
+                    dt1 = dtNow.Date.AddDays(-1 * (int)dtNow.DayOfWeek).AddDays(-6);
+
+                    dt2 = dt1.AddDays(7).AddSeconds(-1);
+
+                    break;
+
+                case DateIntervalType.Last7Days:
+
+                    // Today is included, so the range spans 8 calendar days. Example: the 10th
+                    // gives the 3rd 00:00 to the 10th 23:59:59. The 14 and 30 day cases follow the
+                    // same rule.
+                    dt1 = dtNow.Date.AddDays(-7);
+
+                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+
+                    break;
+
+                case DateIntervalType.Last14Days:
+
+                    dt1 = dtNow.Date.AddDays(-14);
+
+                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+
+                    break;
+
+                case DateIntervalType.Last30Days:
+
+                    dt1 = dtNow.Date.AddDays(-30);
+
+                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+
+                    break;
+
+            }
+
+            dateTime1 = dt1;
+
+            dateTime2 = dt2;
+        }
+
+
+        public static DateTime NormalizeIntervalStart(DateTime dt)
+        {
+            // Subtracts the time of day so the value lands on midnight of the same day.
+            if (dt.TimeOfDay.TotalSeconds != 0)
+
+                dt = dt.AddSeconds(-dt.TimeOfDay.TotalSeconds);
+
+            return dt;
+        }
+
+        public static DateTime NormalizeIntervalEnd(DateTime dt)
+        {
+            // Moves the value to 23:59:59 of the same day.
+            TimeSpan maxTimeOfDay = new TimeSpan(23, 59, 59);
+
+            if (dt.TimeOfDay != maxTimeOfDay)
+
+                dt = dt.AddSeconds((maxTimeOfDay - dt.TimeOfDay).TotalSeconds);
+
+            return dt;
+        }
+    }
+
+    /// <summary>
+    /// Dates are computed once in the constructor, so a preset kept past midnight keeps the range
+    /// from when it was created.
+    /// </summary>
+    public class DateIntervalPreset
+    {
+        /// <summary>
+        /// Тип интервала дат
+        /// </summary>
+        public DateIntervalType Type { get; private set; }
+        public string FriendlyName { get; set; }
+        public DateTime Date1 { get; private set; }
+        public DateTime Date2 { get; private set; }
+
+        public DateIntervalPreset(DateIntervalType type, string friendlyName = "")
+        {
+            Type = type;
+            FriendlyName = friendlyName;
+            DateTimeHelper.GetInterval(Type, out DateTime d1, out DateTime d2);
+
+            Date1 = d1;
+            Date2 = d2;
+        }
+
+        public void GetValues(out DateTime dateTime1, out DateTime dateTime2)
+        {
+            dateTime1 = Date1;
+            dateTime2 = Date2;
+        }
+
+        /// <summary>
+        /// Exact DateTime comparison, so both ends must match to the tick.
+        /// </summary>
+        public bool Equals(DateTime dt1, DateTime dt2)
+        {
+            return dt1.Equals(Date1) && dt2.Equals(Date2);
+        }
+
+
+        public override string ToString()
+        {
+            return $"{Date1} - {Date2}";
+        }
+
+    }
+}

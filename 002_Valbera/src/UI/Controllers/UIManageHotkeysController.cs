@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Windows;
+using CroplandWpf.MVVM;
+using Valbera.UI.ViewModels;
+using Valbera.UI.Views;
+
+namespace Valbera.UI.Controllers
+{
+    /// <summary>
+    /// Window controller that lists the saved hotkeys and lets the user remove the selected one.
+    /// </summary>
+    public class UIManageHotkeysController : IWindowController
+    {
+        private HotkeyManager _manager;
+        private UIManageListWindow View { get; }
+        private UIManageListViewModel ViewModel { get; }
+
+        public UIManageHotkeysController()
+        {
+            _manager = new HotkeyManager();
+            // Configs must be loaded before _UpdateList runs, or the list starts empty.
+            _manager.ReadXml();
+
+            ViewModel = new UIManageListViewModel
+            {
+                Title = "Active Hotkeys",
+                OnRemove = new DelegateCommand(OnRemoveHotkey)
+            };
+            View = new UIManageListWindow
+            {
+                DataContext = ViewModel
+            };
+
+            _UpdateList();
+        }
+
+        public Window GetWindow()
+        {
+            return View;
+        }
+
+        private void OnRemoveHotkey(object a)
+        {
+            // SelectedIndex is -1 when nothing is selected; the list is refreshed anyway.
+            if (ViewModel.SelectedIndex != -1)
+            {
+                _manager.RemoveHotkey(ViewModel.SelectedIndex);
+            }
+
+            _UpdateList();
+        }
+
+        /// <summary>
+        /// List order follows Configs, so SelectedIndex maps straight to the index RemoveHotkey
+        /// takes.
+        /// </summary>
+        private void _UpdateList()
+        {
+            var configs = _manager.Configs;
+            ViewModel.List = new System.Collections.ObjectModel.ObservableCollection<string>(
+                configs.Select(e => e.Name + " (" + e.Hotkey + ")")
+            );
+        }
+    }
+}

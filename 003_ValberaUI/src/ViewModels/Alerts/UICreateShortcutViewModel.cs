@@ -1,0 +1,67 @@
+using System.Windows.Input;
+using CroplandWpf.MVVM;
+
+namespace Valbera.UI.ViewModels.Alerts
+{
+    /// <summary>
+    /// Holds the options entered in the create-shortcut dialog. Every setter raises a change only
+    /// when the value actually differs.
+    /// </summary>
+    public class UICreateShortcutViewModel: ViewModelBase
+    {
+        private bool _runInAgent;
+        private string _name;
+        private string _outputDirectory;
+        private string _fileExtension;
+
+        /// <summary>
+        /// This class never assigns the command; the code opening the dialog supplies it.
+        /// </summary>
+        public ICommand OnSelectOutputDirectory { get; set; }
+
+        public bool RunInAgent
+        {
+            get => _runInAgent;
+            set
+            {
+                if (_runInAgent == value) return;
+                _runInAgent = value;
+                OnPropertyChanged("RunInAgent");
+            }
+        }
+
+        public string Name
+        {
+            get => _name;
+            set
+            {
+                if (_name == value) return;
+                _name = value;
+                OnPropertyChanged("Name");
+            }
+        }
+
+        public string OutputDirectory
+        {
+            get => _outputDirectory;
+            set
+            {
+                // This is stored as entered, and no check that the path exists happens here.
+                if (value == _outputDirectory) return;
+                _outputDirectory = value;
+                OnPropertyChanged("OutputDirectory");
+            }
+        }
+
+        public string FileExtension
+        {
+            get => _fileExtension;
+            set
+            {
+                if (_fileExtension == value) return;
+                _fileExtension = value;
+                OnPropertyChanged("FileExtension");
+            }
+        }
+    }
+}

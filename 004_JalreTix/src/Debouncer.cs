@@ -1,0 +1,52 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace JalreTix
+{
+    /// <summary>
+    /// Runs only the last action requested within the delay; each new call cancels the pending one.
+    /// </summary>
+    public sealed class Debouncer : IDisposable
+    {
+        private readonly TimeSpan _delay;
+        CancellationTokenSource previousCancellationToken;
+
+        public Debouncer(TimeSpan? delay)
+        {
+            // A null delay means one second.
+            _delay = delay ?? TimeSpan.FromSeconds(1);
+        }
+
+        public async Task Debounce(Action action)
+        {
+            if (action == null) throw new ArgumentNullException(nameof(action));
+            // Cancels and disposes the previous source before replacing it.
+            Cancel();
+            previousCancellationToken = new CancellationTokenSource();
+
+            try
+            {
+                await Task.Delay(_delay, previousCancellationToken.Token);
+                // If the token is already cancelled, Task.Run throws TaskCanceledException, which
+                // is swallowed as a superseded call.
+                await Task.Run(action, previousCancellationToken.Token);
+            }
+            catch (TaskCanceledException) { }
+        }
+
+        public void Cancel()
+        {
+            if (previousCancellationToken != null)
+            {
+                previousCancellationToken.Cancel();
+                previousCancellationToken.Dispose();
+            }
+        }
+
+        public void Dispose()
+        {
+            Cancel();
+        }
+    }
+}
