@@ -24,13 +24,14 @@ namespace JalreTix
             // Cancels and disposes the previous source before replacing it.
             Cancel();
             previousCancellationToken = new CancellationTokenSource();
+            var token = previousCancellationToken.Token;
 
             try
             {
-                await Task.Delay(_delay, previousCancellationToken.Token);
+                await Task.Delay(_delay, token);
                 // If the token is already cancelled, Task.Run throws TaskCanceledException, which
                 // is swallowed as a superseded call.
-                await Task.Run(action, previousCancellationToken.Token);
+                await Task.Run(action, token);
             }
             catch (TaskCanceledException) { }
         }
