@@ -107,11 +107,14 @@ namespace CroplandWpf.Components
     Exception
   }
 
+  /// <summary>
+  /// Enter: a listed item was chosen; KeyDown: the typed text was committed without one.
+  /// </summary>
   public enum SearchResultKind
   {
     Empty,
-    Item,
-    RawTextInput
+    Enter,
+    KeyDown
   }
 
   public enum ToolTipPlacement

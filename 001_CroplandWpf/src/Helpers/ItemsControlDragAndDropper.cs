@@ -38,7 +38,7 @@ namespace CroplandWpf.Helpers
                 Border border = e.OriginalSource as Border;
                 if (border != null && border.Name == "borderBackground")
                 {
-                    textBlock = Helper.FindVisualChild<TextBlock>(Helper.FindVisualChild<TextBlock>(VisualTreeHelper.GetChild(VisualTreeHelper.GetParent(border), 3)));
+                    textBlock = TreeHelper.FindChild<TextBlock>(TreeHelper.FindChild<TextBlock>(VisualTreeHelper.GetChild(VisualTreeHelper.GetParent(border), 3)));
                 }
             }
 

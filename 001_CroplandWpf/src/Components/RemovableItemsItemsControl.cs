@@ -1,0 +1,46 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using CroplandWpf.Helpers;
+
+namespace CroplandWpf.Components
+{
+    /// <summary>
+    /// Items control whose items can be reordered by drag and drop (see Attached.ItemDropHelper),
+    /// and which reports in FullWidth the width all its items would take on one line.
+    /// </summary>
+    public class RemovableItemsItemsControl : ItemsControl
+    {
+        public static readonly DependencyProperty FullWidthProperty =
+            DependencyProperty.Register(nameof(FullWidth), typeof(double), typeof(RemovableItemsItemsControl), new PropertyMetadata(0d));
+
+        public double FullWidth
+        {
+            get { return (double)GetValue(FullWidthProperty); }
+            private set { SetValue(FullWidthProperty, value); }
+        }
+
+        public RemovableItemsItemsControl()
+        {
+            var dragAndDropper = new ItemsControlDragAndDropper();
+            AllowDrop = true;
+            PreviewMouseLeftButtonDown += (sender, e) => dragAndDropper.OnItemsControlMouseLeftButtonDown(sender, e, Window.GetWindow(this));
+            MouseMove += (sender, e) =>
+            {
+                if (e.LeftButton == MouseButtonState.Pressed)
+                {
+                    dragAndDropper.OnItemsControlMouseMove(sender, e, Window.GetWindow(this));
+                }
+            };
+            DragEnter += dragAndDropper.OnItemsContorolDragEnter;
+            DragLeave += dragAndDropper.OnItemsControlDragLeave;
+            Drop += dragAndDropper.OnItemsControlDrop;
+        }
+
+        protected override Size MeasureOverride(Size constraint)
+        {
+            FullWidth = base.MeasureOverride(new Size(double.PositiveInfinity, constraint.Height)).Width;
+            return base.MeasureOverride(constraint);
+        }
+    }
+}

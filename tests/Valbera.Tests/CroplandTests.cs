@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using CroplandWpf.BaseClasses;
+using Xunit;
+
+namespace Valbera.Tests
+{
+    public class CroplandTests
+    {
+        [Fact]
+        public void RangeChangesRaiseOneResetEach()
+        {
+            var files = new ObservableRangeCollection<string> { "a" };
+            var actions = new List<NotifyCollectionChangedAction>();
+            files.CollectionChanged += (sender, e) => actions.Add(e.Action);
+
+            files.AddRange(new[] { "b", "c", "d" });
+            // A query over the collection itself, as UIMainWindowViewModel.RemoveInputFiles passes.
+            files.RemoveRange(files.Where(e => e != "c"));
+            files.AddRange(new[] { "e" });
+            files.ReplaceSingleItem("e", 0);
+
+            Assert.Equal(new[] { "e", "c" }, files);
+            Assert.Equal("Reset Reset Reset Move", string.Join(" ", actions));
+        }
+    }
+}
