@@ -12,6 +12,7 @@ using Valbera.Core.Meta;
 using Valbera.Core.PathTemplates;
 using Valbera.Core.Plugins;
 using Valbera.Core.Plugins.Manifests;
+using Valbera.Core.Plugins.Manifests.Commands;
 using Valbera.Core.Plugins.Manifests.Parameters;
 using Valbera.Integration;
 using Valbera.Integration.Exceptions;

@@ -23,6 +23,8 @@ namespace Valbera.Tests
             AppData = Path.Combine(Path.GetTempPath(), "valbera-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(AppData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
+            // Mono keeps user settings under the data folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppData);
         }
 
         public static string NewFolder()

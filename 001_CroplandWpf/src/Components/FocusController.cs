@@ -17,7 +17,7 @@ namespace CroplandWpf.Components
                 {
                     if (e.NewValue is FocusController controller)
                     {
-                        controller._target = d as IInputElement;
+                        controller._target = d;
                     }
                 }));
 
@@ -31,7 +31,8 @@ namespace CroplandWpf.Components
             obj.SetValue(ControllerProperty, value);
         }
 
-        private IInputElement _target;
+        // Typed object so the view models holding a controller load without PresentationCore (Mono).
+        private object _target;
 
         /// <summary>
         /// Focuses the target once the dispatcher has processed pending input.
@@ -39,7 +40,7 @@ namespace CroplandWpf.Components
         public void EnqueueKeyboardFocus()
         {
             var target = _target as DispatcherObject;
-            target?.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => Keyboard.Focus(_target)));
+            target?.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => Keyboard.Focus((IInputElement)_target)));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using CroplandWpf.MVVM;
 using Valbera.UI.ViewModels.Shared;
 
@@ -115,6 +116,16 @@ namespace Valbera.UI.Parameters
                 _isFullSized = value;
                 OnPropertyChanged("IsFullSized");
             }
+        }
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged only when it differs from the current one.
+        /// </summary>
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (Equals(value, field)) return;
+            field = value;
+            OnPropertyChanged(propertyName);
         }
     }
 }

@@ -174,7 +174,13 @@ namespace Valbera.UI.ViewModels
 			Anonymous,
 			Credits,
 			Product,
-			Subscription
+			Subscription,
+			// The names the controller uses for the same states.
+			Default = Loading,
+			ActivatedAsStandard = Anonymous,
+			ActivatedStandard = Credits,
+			ActivatedGrandfathered = Product,
+			ActivatedLicenseKey = Subscription
 		}
 	}
 }

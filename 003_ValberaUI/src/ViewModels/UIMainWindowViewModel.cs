@@ -32,13 +32,21 @@ namespace Valbera.UI.ViewModels
             FilesAndProperties,
             InProgress,
             SelectPlanAndRegister,
-            DownloadUpdates
+            DownloadUpdates,
+            // The names the controller uses for the same states.
+            Default = None,
+            ReadyToAcceptFiles = DropZones,
+            Populated = FilesAndProperties,
+            BlockingDialog = SelectPlanAndRegister,
+            UpdatesDownloading = DownloadUpdates
         }
 
         public enum SearchModes
         {
             Search,
-            Matches
+            Matches,
+            Default = Search,
+            CommandList = Matches
         }
 
         private UISelectPlanAndRegisterViewModel _uISelectPlanAndRegisterViewModel;

@@ -20,7 +20,8 @@ namespace Valbera.UI.ViewModels
             CreateRegistration,
             Register,
             CompletePurchase,
-            ValidatePurchase
+            ValidatePurchase,
+            RegisterActivation
         }
 
         public enum ReasonsForShowingPlans

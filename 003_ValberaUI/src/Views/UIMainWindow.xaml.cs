@@ -241,6 +241,16 @@ namespace Valbera.UI.Views
             }
         }
 
+        /// <summary>
+        /// Files dropped on a recommended skill: its command adds them, selects the skill and
+        /// marks the drop handled, so the window's own drop handler does not add them again.
+        /// </summary>
+        private void DropRecommendation_OnDrop(object sender, DragEventArgs e)
+        {
+            var recommendation = (UIRecommendationViewModel) ((FrameworkElement) sender).DataContext;
+            recommendation.OnSelectSkill.Execute(e);
+        }
+
         private void OnDragLeave(object sender, DragEventArgs e)
         {
             _dragInProgress = false;

@@ -1,0 +1,6 @@
+namespace Valbera.UI.Parameters.Hidden
+{
+    public class UIHiddenParameterViewModel : UIParameterViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valbera.UI.Parameters.NotImplemented
+{
+    public class UINotImplementedParameterViewModel : UIParameterViewModel
+    {
+    }
+}

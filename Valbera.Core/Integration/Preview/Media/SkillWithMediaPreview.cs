@@ -1,0 +1,8 @@
+using System.IO;
+
+namespace Valbera.Integration.Preview.Media
+{
+    public abstract class SkillWithMediaPreview : SkillWithPreview<Stream>
+    {
+    }
+}

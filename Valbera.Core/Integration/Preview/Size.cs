@@ -1,0 +1,8 @@
+namespace Valbera.Integration.Preview
+{
+    public class Size
+    {
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+}

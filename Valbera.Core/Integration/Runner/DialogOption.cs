@@ -1,0 +1,9 @@
+namespace Valbera.Integration
+{
+    public enum DialogOption
+    {
+        Yes,
+        No,
+        Cancel
+    }
+}
