@@ -24,8 +24,6 @@ namespace Valbera.CLI
             var command = new Option<string>(new[] { "-c", "--command" }, "Command to run, e.g. \"convert to png\"");
             var parameters = new Option<string[]>(new[] { "-p", "--parameter" }, "Parameter values of the command as Id:value") { AllowMultipleArgumentsPerToken = true };
             var recipe = new Option<string>("--recipe", "Recipe file to run");
-            var template = new Option<string>(new[] { "-t", "--template" }, "Output path template, e.g. <FileName>.<Extension>");
-            var conflict = new Option<OutputFileNameConflictStrategies>("--conflict", "When an output exists: Overwrite, UseNextAvailableFilename or Skip");
             var logLevel = new Option<LogLevel>("--loglevel", () => LogLevel.Normal, "Normal, Verbose, Quiet or Headless (results as XML)");
             var cloud = new Option<CloudPolicy>("-cloud", () => CloudPolicy.Disallowed, "Skills on the secure server: Allowed, Disallowed or Forced");
             var recursive = new Option<bool>(new[] { "-r", "--recursive" }, "Takes input files from subfolders too");
@@ -34,7 +32,7 @@ namespace Valbera.CLI
 
             var root = new RootCommand("Runs a Valbera command or recipe on files.")
             {
-                input, output, command, parameters, recipe, template, conflict, logLevel, cloud, recursive, hideProgress, blueprintUrl
+                input, output, command, parameters, recipe, logLevel, cloud, recursive, hideProgress, blueprintUrl
             };
             ParseResult parsed = null;
             var updating = false;
@@ -62,9 +60,6 @@ namespace Valbera.CLI
                 runRecipe.OutputFileNameConflictStrategy = OutputFileNameConflictStrategies.UseNextAvailableFilename;
             }
             runRecipe.OutputDirectory = Text(output) ?? runRecipe.OutputDirectory;
-            runRecipe.OutputPathTemplate = Text(template) ?? runRecipe.OutputPathTemplate;
-            if (parsed.FindResultFor(conflict) != null)
-                runRecipe.OutputFileNameConflictStrategy = parsed.ValueForOption(conflict);
             foreach (var parameter in parsed.ValueForOption(parameters) ?? new string[0])
             {
                 var separator = parameter.IndexOf(':');

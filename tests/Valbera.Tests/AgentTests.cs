@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using JalreTix;
+using Recipe = Valbera.Core.Recipe;
 using Xunit;
 
 namespace Valbera.Tests
@@ -34,6 +37,59 @@ namespace Valbera.Tests
                 Assert.False(File.Exists(file + ".lock"));
             }
             Assert.DoesNotContain("Recipe 'Skip'", ToastLog());
+        }
+
+        [Fact]
+        public void MessageFileRunsAJobThroughTheCliAndIsConsumed()
+        {
+            var input = Path.Combine(TestEnvironment.NewFolder(), "a.jpg");
+            File.WriteAllText(input, "a");
+            var messages = Path.Combine(TestEnvironment.AppData, "Valbera", "agent-messages");
+            Directory.CreateDirectory(messages);
+            var message = Path.Combine(messages, "m.xml");
+            File.WriteAllText(message, $"<AgentMessage><FileInputPaths><string>{input}</string></FileInputPaths><RecipePath>{SaveRecipe("message job")}</RecipePath></AgentMessage>");
+
+            new MessageProcessor(new Scheduler(new ToasterManager())).Init();
+
+            var log = WaitForToast("Recipe 'Message Job' Failed");
+            Assert.Contains($"Recipe 'Message Job' Started | {input}", log);
+            Assert.Contains("licence", log);
+            Assert.False(File.Exists(message));
+        }
+
+        [Fact]
+        public void TriggerFolderSendsFilesDroppedTogetherAsOneJob()
+        {
+            var folder = TestEnvironment.NewFolder();
+            var toasts = new ToasterManager();
+            using (new FolderWatch(new Scheduler(toasts), new FolderConfig { Path = folder, Recipe = SaveRecipe("batch job"), RunInAgent = true }))
+            {
+                File.WriteAllText(Path.Combine(folder, "a.jpg"), "a");
+                File.WriteAllText(Path.Combine(folder, "b.jpg"), "b");
+                WaitForToast("Recipe 'Batch Job' Failed");
+                Thread.Sleep(1500);
+            }
+            var log = ToastLog();
+            Assert.Single(log.Split('\n'), l => l.Contains("Recipe 'Batch Job' Started") && l.Contains("+1 Files"));
+            // One job: its start and its end, and no second job for an empty batch.
+            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Recipe 'Batch Job'")));
+        }
+
+        private static string SaveRecipe(string name)
+        {
+            var recipe = Recipe.FromCommand("convert to png");
+            recipe.Name = name;
+            var path = Path.Combine(TestEnvironment.NewFolder(), "r.recipe");
+            File.WriteAllText(path, recipe.SaveAsXml());
+            return path;
+        }
+
+        private static string WaitForToast(string text)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!ToastLog().Contains(text) && watch.Elapsed < TimeSpan.FromSeconds(60))
+                Thread.Sleep(200);
+            return ToastLog();
         }
 
         internal static string ToastLog()
