@@ -51,7 +51,7 @@ namespace Valbera {
                                                 : new ProcessStartInfo(_browserPath, url);
                 Process.Start(_processInfo);
             } catch(Exception _ex) {
-                AlertHelpers.ShowException(_ex, title: "Failed to open default web browser.");
+                AlertHelpers.ShowException(_ex, header: "Failed to open default web browser.");
             }
         }
 

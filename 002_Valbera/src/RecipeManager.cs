@@ -14,7 +14,7 @@ namespace Valbera
         {
             // ToDictionary throws on a duplicate parameter Id, so every parameter passed in must
             // have a distinct Id or the recipe is not saved.
-            var parametersDictionary = parameters.ToDictionary(e => e.Id, e => e.SaveConfig());
+            var parametersDictionary = parameters.ToDictionary(e => e.Id, e => (object)e.SaveConfig());
             var recipe = new Recipe()
             {
                 Version = "1",

@@ -20,6 +20,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Valbera.Core.Extensions;
 using IO = System.IO;
+using MessageBoxButton = CroplandWpf.Components.MessageBoxButton;
 
 namespace Valbera
 {

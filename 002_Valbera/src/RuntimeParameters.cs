@@ -29,7 +29,7 @@ namespace Valbera
 
         public string OutputPathTemplate { get; internal set; }
         public string OutputDirectory { get; internal set; }
-        public OutputFileNameConflictStrategies OutputFileNameConflictStrategy { get; internal set; }
+        public OutputFileNameConflictStrategies OutputFileNameConflictStrategy { get; internal set; } = OutputFileNameConflictStrategies.UseNextAvailableFilename;
         public Dictionary<string, object> Parameters { get; internal set; }
         /// <summary>
         /// Initialized empty so callers can add files without a null check.

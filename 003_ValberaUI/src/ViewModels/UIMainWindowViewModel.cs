@@ -22,7 +22,7 @@ namespace Valbera.UI.ViewModels
     /// unchanged, then also raise change events for the computed properties that read that field,
     /// so bindings on those stay current.
     /// </summary>
-    public class UIMainWindowViewModel : ViewModelBase
+    public class UIMainWindowViewModel : ViewModelBase, IProgress<double>
     {
         public enum ViewStates
         {
@@ -1047,6 +1047,15 @@ namespace Valbera.UI.ViewModels
                 _percentUpdated = value;
                 OnPropertyChanged();
             }
+        }
+
+        /// <summary>
+        /// The updater's download progress: shows the download view with its percentage.
+        /// </summary>
+        public void Report(double value)
+        {
+            ViewState = ViewStates.DownloadUpdates;
+            PercentUpdateDownloaded = value;
         }
 
         public ICommand OnDropEnter { get; set; }

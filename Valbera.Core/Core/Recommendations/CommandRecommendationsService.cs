@@ -35,7 +35,7 @@ namespace Valbera.Core.Recommendations
         {
             /// <param name="maxRecommendations">Most usual commands per category.</param>
             /// <param name="maxInterests">Most interest commands in all.</param>
-            public CommandRecommendationsQuery(Guid clientKey, int maxRecommendations, int maxInterests, List<string> fileTypeIds, string lang)
+            public CommandRecommendationsQuery(string clientKey, int maxRecommendations, int maxInterests, List<string> fileTypeIds, string lang)
             {
                 ClientKey = clientKey;
                 MaxRecommendations = maxRecommendations;
@@ -44,7 +44,7 @@ namespace Valbera.Core.Recommendations
                 Lang = lang;
             }
 
-            public Guid ClientKey { get; }
+            public string ClientKey { get; }
             public int MaxRecommendations { get; }
             public int MaxInterests { get; }
             public List<string> FileTypeIds { get; }

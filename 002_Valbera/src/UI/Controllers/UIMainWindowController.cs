@@ -1,3 +1,4 @@
+using CroplandWpf.BaseClasses;
 using CroplandWpf.Components;
 using CroplandWpf.Components.InfoButton;
 using CroplandWpf.MVVM;
@@ -252,6 +253,10 @@ namespace Valbera.UI.Controllers
                     ClearSelectedSkill();
                     AlertHelpers.ShowError($"Failed to generate blueprint for {RuntimeParameters.Command}. Please try again later.");
                     ex.ToExceptionless().AddObject(RuntimeParameters.Command, "command").AddObject(fileTypeIds, "fileTypeIds").MarkAsCritical().Submit();
+                }
+                finally
+                {
+                    ViewModel.ViewState = UIMainWindowViewModel.ViewStates.Populated;
                 }
             }
         }
