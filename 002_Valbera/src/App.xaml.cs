@@ -38,8 +38,6 @@ namespace Valbera
                 args.Handled = true;
                 LogUnhandledException(args.Exception, nameof(DispatcherUnhandledException));
             };
-            ClearTempFiles();
-
             try
             {
                 var runtimeParameters = StartupArguments.Parse(ApplicationUtils.GetStartupArguments(e));
@@ -57,6 +55,7 @@ namespace Valbera
                     Shutdown();
                     return;
                 }
+                ClearTempFiles();
 
                 await ActivationHelper.VerifyRegistrationAsync(await ActivationHelper.GetOrRequestActivationId());
 

@@ -21,7 +21,7 @@ namespace Valbera.Plugins.Manifests.Triggers
             dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
             var shortcut = shell.CreateShortcut(shortcutPath);
             shortcut.TargetPath = exePath;
-            shortcut.Arguments = $"-run -recipe=\"{recipePath}\"" + (runInAgent ? " -runInAgent" : "");
+            shortcut.Arguments = $"-run -allowMultipleInstance -recipe=\"{recipePath}\"" + (runInAgent ? " -runInAgent" : "");
             shortcut.WorkingDirectory = Path.GetDirectoryName(exePath);
             shortcut.IconLocation = exePath;
             shortcut.Save();

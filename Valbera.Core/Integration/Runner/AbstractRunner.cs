@@ -104,7 +104,8 @@ namespace Valbera.Integration
             IList<string> outputs;
             try
             {
-                outputs = await _skill.ProcessAsync(job.InputFiles, _parameterModel, extension => GetOutputPath(job, extension), progress, token);
+                // Off the caller's (UI) thread, so the front end stays responsive and can abort.
+                outputs = await Task.Run(() => _skill.ProcessAsync(job.InputFiles, _parameterModel, extension => GetOutputPath(job, extension), progress, token));
             }
             catch (OutputSkippedException ex)
             {

@@ -54,7 +54,7 @@ namespace Valbera.Integration.Utils
                 else if (text.Length > 0 && text[text.Length - 1] != '-')
                     text.Append('-');
             }
-            return text.ToString();
+            return text.ToString().TrimEnd('-');
         }
     }
 }

@@ -22,6 +22,8 @@ namespace Valbera.Skills.Image
     {
         private Bitmap _original;
         private Bitmap _fitted;
+        /// <summary>The host may resize the preview on another thread while it renders or changes the file.</summary>
+        private readonly object _previewLock = new object();
 
         public override async Task<IList<string>> ProcessAsync(IList<FileInput> inputs, ParameterModel model, Func<string, string> getOutputPath, IProgress<int> progress, CancellationToken token)
         {
@@ -46,26 +48,33 @@ namespace Valbera.Skills.Image
 
         public override async Task PreparePreview()
         {
-            _original?.Dispose();
-            _original = null;
-            if (CurrentFileInput != null)
+            var path = CurrentFileInput != null ? await CurrentFileInput.GetContentPathAsync() : null;
+            lock (_previewLock)
             {
-                using (var image = System.Drawing.Image.FromFile(await CurrentFileInput.GetContentPathAsync()))
+                _original?.Dispose();
+                _original = null;
+                if (path != null)
                 {
-                    _original = new Bitmap(image);
+                    using (var image = System.Drawing.Image.FromFile(path))
+                    {
+                        _original = new Bitmap(image);
+                    }
+                    FitPreviewImageSize();
                 }
-                FitPreviewImageSize();
             }
         }
 
         public override Task PreviewSync(ParameterModel model)
         {
-            if (_fitted != null)
+            lock (_previewLock)
             {
-                using (var stream = new MemoryStream())
+                if (_fitted != null)
                 {
-                    Save(_fitted, stream, TargetType(model), model);
-                    Source = new ImagePreviewData { ImageData = stream.ToArray() };
+                    using (var stream = new MemoryStream())
+                    {
+                        Save(_fitted, stream, TargetType(model), model);
+                        Source = new ImagePreviewData { ImageData = stream.ToArray() };
+                    }
                 }
             }
             return Task.CompletedTask;
@@ -75,8 +84,11 @@ namespace Valbera.Skills.Image
 
         public override void FitPreviewImageSize()
         {
-            _fitted?.Dispose();
-            _fitted = PreviewImage.Fit(_original, PreviewSize);
+            lock (_previewLock)
+            {
+                _fitted?.Dispose();
+                _fitted = PreviewImage.Fit(_original, PreviewSize);
+            }
         }
 
         private static string TargetType(ParameterModel model)
