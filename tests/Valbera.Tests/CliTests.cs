@@ -20,6 +20,7 @@ using JobStates = JalreTix.JobStates;
 namespace Valbera.Tests
 {
     /// <summary>The runner behind the CLI, begun after the licence check (Run without Prepare, any activation id).</summary>
+    [Collection("folders.xml")]
     public class CliTests : IClassFixture<ValberaServerFixture>
     {
         private readonly CloudPluginManager _manager;
@@ -84,13 +85,19 @@ namespace Valbera.Tests
             var folder = TestEnvironment.NewFolder();
             File.WriteAllText(Path.Combine(folder, "one.txt"), "first");
             File.WriteAllText(Path.Combine(folder, "two.txt"), "second");
+            // The inputs' folder is a trigger folder: the output there is marked for the agent to skip.
+            var config = Path.Combine(TestEnvironment.AppData, "Valbera", "folders.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            File.WriteAllText(config, $"<Folders><Folder Path=\"{folder}\"/></Folders>");
 
             var runner = await RunAsync("merge text files", "txt", PathTemplateParserConstants.OutputDirectoryToken, "<FileName>-merged.<Extension>",
                 Path.Combine(folder, "one.txt"), Path.Combine(folder, "two.txt"));
+            File.Delete(config);
 
             var output = Assert.Single(runner.Results.Single().OutputFiles);
             Assert.Equal(Path.Combine(folder, "one-merged.txt"), output);
             Assert.Equal("first" + Environment.NewLine + "second", File.ReadAllText(output));
+            Assert.True(File.Exists(output + ".lock"));
         }
 
         [Fact]

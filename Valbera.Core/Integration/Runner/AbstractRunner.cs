@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Valbera.Core;
 using Valbera.Core.PathTemplates;
 using Valbera.Core.Plugins.Manifests.Parameters;
@@ -105,7 +106,7 @@ namespace Valbera.Integration
             try
             {
                 // Off the caller's (UI) thread, so the front end stays responsive and can abort.
-                outputs = await Task.Run(() => _skill.ProcessAsync(job.InputFiles, _parameterModel, extension => GetOutputPath(job, extension), progress, token));
+                outputs = await Task.Run(() => _skill.ProcessAsync(job.InputFiles, _parameterModel, extension => MarkIfInTriggerFolder(GetOutputPath(job, extension)), progress, token));
             }
             catch (OutputSkippedException ex)
             {
@@ -186,6 +187,19 @@ namespace Valbera.Integration
                     break;
             }
             throw new OutputSkippedException($"'{path}' already exists.");
+        }
+
+        /// <summary>
+        /// An output written into a trigger folder (folders.xml) is first marked by "&lt;output&gt;.lock", which
+        /// the agent consumes instead of starting a job on the output.
+        /// </summary>
+        private static string MarkIfInTriggerFolder(string path)
+        {
+            var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera", "folders.xml");
+            if (File.Exists(config) && XElement.Load(config).Elements("Folder").Any(e => (string)e.Attribute("Path") is string folder && folder.Length > 0
+                && path.StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase)))
+                File.WriteAllText(path + ".lock", "");
+            return path;
         }
 
         /// <summary>"a.png" gives the first free one of "a (1).png", "a (2).png", …</summary>
