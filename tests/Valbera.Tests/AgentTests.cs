@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Valbera.Tests
 {
+    [Collection(TestEnvironment.SharedFiles)]
     public class AgentTests
     {
         [Fact]

@@ -20,7 +20,7 @@ using JobStates = JalreTix.JobStates;
 namespace Valbera.Tests
 {
     /// <summary>The runner behind the CLI, begun after the licence check (Run without Prepare, any activation id).</summary>
-    [Collection("folders.xml")]
+    [Collection(TestEnvironment.SharedFiles)]
     public class CliTests : IClassFixture<ValberaServerFixture>
     {
         private readonly CloudPluginManager _manager;

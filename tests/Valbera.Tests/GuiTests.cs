@@ -17,7 +17,7 @@ namespace Valbera.Tests
     /// The main program's logic that needs no window: its start arguments and what its Automate menu
     /// writes for the agent (read back with the agent's own readers) and the command line.
     /// </summary>
-    [Collection("folders.xml")]
+    [Collection(TestEnvironment.SharedFiles)]
     public class GuiTests
     {
         private static string ValberaData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera");

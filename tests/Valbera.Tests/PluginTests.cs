@@ -70,6 +70,7 @@ namespace Valbera.Tests
         }
     }
 
+    [Collection(TestEnvironment.SharedFiles)]
     public class PluginTests : IClassFixture<ValberaServerFixture>
     {
         /// <summary>A 2×2 bitmap.</summary>

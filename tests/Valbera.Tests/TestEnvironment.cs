@@ -14,6 +14,12 @@ namespace Valbera.Tests
 {
     internal static class TestEnvironment
     {
+        /// <summary>
+        /// The collection of the tests that share the agent's files in the application-data folder and the
+        /// engine's temp folder (which the CLI clears), so they don't run at the same time.
+        /// </summary>
+        public const string SharedFiles = "shared files";
+
         /// <summary>The user's application-data folder, private to this test run.</summary>
         public static string AppData { get; private set; }
 

@@ -15,15 +15,16 @@ namespace Valbera.Core.Plugins
     public static class NugetPackagePluginLoader
     {
         private const string LibFolder = "lib/net48/";
-        private static readonly ConcurrentDictionary<string, Assembly[]> LoadedPackages = new ConcurrentDictionary<string, Assembly[]>();
+        // Lazy, so one package is extracted once even when two threads load it at the same time.
+        private static readonly ConcurrentDictionary<string, Lazy<Assembly[]>> LoadedPackages = new ConcurrentDictionary<string, Lazy<Assembly[]>>();
 
         /// <summary>Creates the skill <paramref name="skillType"/> (or the first skill found) of the package.</summary>
         public static AbstractSkill Load(string packagePath, string packageId, string version, string skillType = null)
         {
             try
             {
-                var assemblies = LoadedPackages.GetOrAdd(packageId + "." + version, key => Extract(packagePath, Path.Combine(NugetPackageDownloader.PluginsDirectoryPath, key))
-                    .Select(Assembly.LoadFrom).ToArray());
+                var assemblies = LoadedPackages.GetOrAdd(packageId + "." + version, key => new Lazy<Assembly[]>(() => Extract(packagePath, Path.Combine(NugetPackageDownloader.PluginsDirectoryPath, key))
+                    .Select(Assembly.LoadFrom).ToArray())).Value;
                 var type = assemblies.SelectMany(e => e.GetTypes())
                     .FirstOrDefault(e => !e.IsAbstract && typeof(AbstractSkill).IsAssignableFrom(e) && (skillType == null || e.FullName == skillType));
                 if (type == null)
