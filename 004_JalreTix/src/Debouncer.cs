@@ -11,6 +11,7 @@ namespace JalreTix
     {
         private readonly TimeSpan _delay;
         CancellationTokenSource previousCancellationToken;
+        private readonly object _lock = new object();
 
         public Debouncer(TimeSpan? delay)
         {
@@ -21,10 +22,15 @@ namespace JalreTix
         public async Task Debounce(Action action)
         {
             if (action == null) throw new ArgumentNullException(nameof(action));
-            // Cancels and disposes the previous source before replacing it.
-            Cancel();
-            previousCancellationToken = new CancellationTokenSource();
-            var token = previousCancellationToken.Token;
+            // Cancels and disposes the previous source before replacing it, one call at a time, since
+            // watcher events call in from several threads.
+            CancellationToken token;
+            lock (_lock)
+            {
+                Cancel();
+                previousCancellationToken = new CancellationTokenSource();
+                token = previousCancellationToken.Token;
+            }
 
             try
             {
