@@ -56,6 +56,8 @@ namespace Valbera.Tests
             Assert.Contains($"Recipe 'Message Job' Started | {input}", log);
             Assert.Contains("licence", log);
             Assert.False(File.Exists(message));
+            // The processor keeps watching; a new folder is out of its sight for the other tests.
+            Directory.Delete(messages, true);
         }
 
         [Fact]
