@@ -28,7 +28,7 @@ namespace Exceptionless
 
         public static ExceptionlessClient Default { get; } = new ExceptionlessClient();
 
-        public string LogPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera", "exceptionless.log");
+        public string LogPath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera", "exceptionless.log");
 
         /// <summary>Tags added to every event.</summary>
         public ISet<string> DefaultTags { get; } = new HashSet<string>();

@@ -62,6 +62,7 @@ namespace Microsoft.Toolkit.Uwp.Notifications
 
     public class ToastContentBuilder
     {
+        private static readonly object _lock = new object();
         private readonly List<string> _texts = new List<string>();
         private readonly List<ToastButton> _buttons = new List<ToastButton>();
 
@@ -83,7 +84,7 @@ namespace Microsoft.Toolkit.Uwp.Notifications
                        + string.Concat(_buttons.Select(e => $" [{e.Content}: {e.Arguments}]"));
             var path = ToastNotificationManagerCompat.LogPath;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            lock (_texts.GetType())
+            lock (_lock)
                 File.AppendAllText(path, line + Environment.NewLine);
         }
     }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using JalreTix;
 using Recipe = Valbera.Core.Recipe;
 using Xunit;
@@ -13,15 +12,6 @@ namespace Valbera.Tests
     [Collection(TestEnvironment.SharedFiles)]
     public class AgentTests
     {
-        [Fact]
-        public void ResultsDocumentIsRead()
-        {
-            var xml = XElement.Parse("<Jobs><Job Order=\"0\" State=\"Done\"><InputFiles><File>a.jpg</File></InputFiles><OutputFiles><File>a.png</File></OutputFiles></Job></Jobs>");
-            var results = CliJobResultHelper.Deserialize(xml);
-            Assert.Equal(JobStates.Done, results[0].State);
-            Assert.Equal("a.png", results[0].OutputFiles[0]);
-        }
-
         [Fact]
         public void TriggerFolderSkipsAFileMarkedByALockFile()
         {

@@ -50,13 +50,13 @@ namespace Valbera.Tests
 
         public string Url { get; }
 
-        /// <summary>The server is built beside the tests (build slot) or into the root bin folder.</summary>
+        /// <summary>The server is built into the root bin folder, above the tests' own.</summary>
         private static string FindServer(string directory)
         {
             for (var dir = new DirectoryInfo(directory); dir != null; dir = dir.Parent)
             {
-                foreach (var candidate in new[] { Path.Combine(dir.FullName, "ValberaServer.exe"), Path.Combine(dir.FullName, "bin", "ValberaServer.exe") })
-                    if (File.Exists(candidate)) return candidate;
+                var candidate = Path.Combine(dir.FullName, "bin", "ValberaServer.exe");
+                if (File.Exists(candidate)) return candidate;
             }
             throw new FileNotFoundException("ValberaServer.exe");
         }

@@ -50,19 +50,6 @@ namespace Valbera.Tests
         }
 
         [Fact]
-        public void PlainStringRecipeValueIsWrittenAndReadBack()
-        {
-            var path = Path.Combine(TestEnvironment.NewFolder(), "b.recipe");
-            var recipe = Recipe.FromCommand("convert to jpg");
-            recipe.Sequence[0].Parameters["Quality"] = "42";
-            File.WriteAllText(path, recipe.SaveAsXml());
-
-            var parameters = LoadParameters();
-            parameters.ForEach(e => e.Reset(new ParameterModel(Recipe.Load(path).Sequence[0].Parameters)));
-            Assert.Equal("42", parameters[1].ToString());
-        }
-
-        [Fact]
         public void ShowIfExpressionFollowsTheModel()
         {
             var parameters = LoadParameters();

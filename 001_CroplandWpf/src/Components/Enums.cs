@@ -108,13 +108,16 @@ namespace CroplandWpf.Components
   }
 
   /// <summary>
-  /// Enter: a listed item was chosen; KeyDown: the typed text was committed without one.
+  /// Item: a listed item was chosen; RawTextInput: the typed text was committed without one.
+  /// Enter and KeyDown are the same values under the names the main window's controller reads.
   /// </summary>
   public enum SearchResultKind
   {
     Empty,
-    Enter,
-    KeyDown
+    Item,
+    RawTextInput,
+    Enter = Item,
+    KeyDown = RawTextInput
   }
 
   public enum ToolTipPlacement

@@ -94,8 +94,8 @@ namespace CroplandWpf.Components
         {
             IsDropDownOpen = false;
             var info = SelectedItem != null
-                ? new SearchResultInfo(SearchResultKind.Enter, SelectedItem)
-                : new SearchResultInfo(SearchResultKind.KeyDown, Text);
+                ? new SearchResultInfo(SearchResultKind.Item, SelectedItem)
+                : new SearchResultInfo(SearchResultKind.RawTextInput, Text);
             CompleteCommand?.Execute(info);
         }
     }

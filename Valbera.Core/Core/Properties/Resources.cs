@@ -13,7 +13,7 @@ namespace Valbera.Core.Properties
         /// <summary>Output file name: the input's name with the output's extension.</summary>
         public static string DefaultPathTemplate => "<FileName>.<Extension>";
         public static string LicenseUrl => Settings.Default.ServerUrl.WithTrailingSlash() + "license/";
-        /// <summary>No secret is shipped: the licence stand-in refuses every call.</summary>
+        /// <summary>No secret is shipped with the program.</summary>
         public static string LicenseSecret => "";
         public static string PurchaseUrl => Settings.Default.ServerUrl.WithTrailingSlash() + "purchase";
         public static string FeedbackUrl => Settings.Default.ServerUrl.WithTrailingSlash() + "feedback";

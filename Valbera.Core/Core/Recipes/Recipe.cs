@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -10,7 +9,6 @@ namespace Valbera.Core
     /// A saved run: its commands with their parameter values and the output settings. The file is
     /// &lt;Recipe&gt;&lt;Name/&gt;&lt;Version/&gt;&lt;OutputDirectory/&gt;&lt;OutputPathTemplate/&gt;&lt;OutputFileNameConflictStrategy/&gt;
     /// &lt;Sequence&gt;&lt;Step&gt;&lt;Command/&gt;&lt;Parameters&gt;(one element per parameter, with an Id attribute)&lt;/Parameters&gt;&lt;/Step&gt;&lt;/Sequence&gt;&lt;/Recipe&gt;.
-    /// A plain-string value is written as &lt;Parameter Id="..." Value="..."/&gt;; values are read back as XElements.
     /// </summary>
     public class Recipe
     {
@@ -67,7 +65,7 @@ namespace Valbera.Core
 
         private static XElement ParameterElement(string id, object value)
         {
-            var element = value is XElement config ? new XElement(config) : new XElement("Parameter", new XAttribute("Value", Convert.ToString(value, CultureInfo.InvariantCulture) ?? ""));
+            var element = new XElement((XElement)value);
             element.SetAttributeValue("Id", id);
             return element;
         }
