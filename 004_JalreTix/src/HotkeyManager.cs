@@ -135,11 +135,11 @@ namespace JalreTix
 			static int WM_HOTKEY = 0x0312;
 
 			/// <summary>
-			/// Default CreateParams give a hidden window that exists only to receive WM_HOTKEY.
+			/// Default CreateParams, with an empty caption, give a hidden window that exists only to receive WM_HOTKEY.
 			/// </summary>
 			public InvisibleWindowForMessages()
 			{
-				var cp = new CreateParams();
+				var cp = new CreateParams { Caption = "" };
 				CreateHandle(cp);
 			}
 
@@ -167,7 +167,9 @@ namespace JalreTix
 
 			public void Dispose()
 			{
-				DestroyHandle();
+				// Mono's X11 Windows Forms destroys only the windows of controls; this one is then released.
+				try { DestroyHandle(); }
+				catch (InvalidCastException) { ReleaseHandle(); }
 			}
 
 			public class HotKeyPressedEventArgs : EventArgs

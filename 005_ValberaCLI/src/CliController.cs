@@ -419,10 +419,10 @@ namespace Valbera.CLI
                     if (string.IsNullOrEmpty(filter) || filter == ".")
                     {
                         filter = "*";
-                        // A pattern that names only a directory, such as "dir\", leaves the filter
+                        // A pattern that names only a directory, such as "dir\" or "dir/", leaves the filter
                         // empty, so every file is taken and the relative-directory root moves one
                         // level up, which keeps the directory's own name in the relative path.
-                        root = Path.GetFullPath(root + "\\..");
+                        root = Path.GetFullPath(Path.Combine(root, ".."));
                     }
 
                     return new DirectoryInfo(directory)

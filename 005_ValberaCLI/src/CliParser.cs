@@ -40,6 +40,9 @@ namespace Valbera.CLI
             root.AddCommand(new Command("update", "Downloads and installs the latest version.") { Handler = CommandHandler.Create(() => updating = true) });
 
             var parseResult = new CommandLineBuilder(root).UseDefaults().Build().Parse(args);
+            // Set before a mistake is thrown, so that a headless caller gets it as <Error/> too.
+            if (parseResult.FindResultFor(logLevel)?.ErrorMessage == null)
+                AlertHelpers.DefaultLogLevel = parseResult.ValueForOption(logLevel);
             if (parseResult.Errors.Any())
                 throw new ArgumentException(string.Join(Environment.NewLine, parseResult.Errors.Select(e => e.Message)));
             await parseResult.InvokeAsync();
@@ -50,7 +53,6 @@ namespace Valbera.CLI
 
             // Options not given read as "".
             string Text(Option<string> option) => parsed.ValueForOption(option) is string text && text.Length > 0 ? text : null;
-            AlertHelpers.DefaultLogLevel = parsed.ValueForOption(logLevel);
             var recipePath = Text(recipe);
             var commandText = Text(command);
             var runRecipe = recipePath != null ? Recipe.Load(recipePath) : commandText != null ? Recipe.FromCommand(commandText) : new Recipe();
@@ -82,7 +84,12 @@ namespace Valbera.CLI
         private static async Task Update()
         {
             var (_, newVersion) = await ApplicationUpdater.ShouldUpdateAsync();
-            if (newVersion?.Version == null || !(newVersion.Version > CoreUtils.GetApplicationVersion()))
+            if (newVersion?.Version == null)
+            {
+                Console.WriteLine("The update check failed: the update server can't be reached.");
+                return;
+            }
+            if (!(newVersion.Version > CoreUtils.GetApplicationVersion()))
             {
                 Console.WriteLine("Valbera is up to date.");
                 return;

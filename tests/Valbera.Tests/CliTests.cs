@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using JalreTix;
@@ -30,9 +31,12 @@ namespace Valbera.Tests
             _manager = new CloudPluginManager((s, ex) => throw ex, server.Url + "blueprint");
         }
 
-        private async Task<CliRunner> RunAsync(string command, string type, string outputDirectory, string template, params string[] inputs)
+        private Task<CliRunner> RunAsync(string command, string type, string outputDirectory, string template, params string[] inputs) =>
+            RunAsync(command, outputDirectory, template, inputs.Select(e => new FileInput(e, type, null)).ToArray());
+
+        private async Task<CliRunner> RunAsync(string command, string outputDirectory, string template, FileInput[] inputs)
         {
-            var blueprint = await _manager.GetBlueprintAsync(Recipe.FromCommand(command), new[] { type }, "en", false, true);
+            var blueprint = await _manager.GetBlueprintAsync(Recipe.FromCommand(command), inputs.Select(e => e.FileTypeId).Distinct().ToArray(), "en", false, true);
             var alternative = blueprint.Alternatives.First();
             var model = new ParameterModel(new Dictionary<string, object>(alternative.CommandMatch.Options));
             var manifest = blueprint.GetSkill(alternative.FullId);
@@ -44,7 +48,7 @@ namespace Valbera.Tests
                 OutputFileNameConflictStrategy = OutputFileNameConflictStrategies.UseNextAvailableFilename,
                 PathTemplate = new PathTemplateParser().Parse(template)
             };
-            var solution = new Solution(inputs.Select(e => new FileInput(e, type, null)), blueprint, alternative.FullId, model);
+            var solution = new Solution(inputs, blueprint, alternative.FullId, model);
             var arguments = new CliArguments { LogLevel = CLI.LogLevel.Quiet };
             var runner = new CliRunner(Guid.NewGuid(), "test", runModel, solution, model, arguments);
             await runner.Run(new ProgressBarManager(false, true), solution.Jobs.Count);
@@ -77,6 +81,25 @@ namespace Valbera.Tests
             Assert.Equal(inputs[1], read[1].InputFiles.Single());
             Assert.Empty(read[2].OutputFiles);
             Assert.NotNull(read[2].ExceptionMessage);
+        }
+
+        [Fact]
+        public async Task AFolderInputTakesItsSubfoldersWithRAndTheOutputsKeepThem()
+        {
+            var folder = TestEnvironment.NewFolder();
+            var photos = Directory.CreateDirectory(Path.Combine(folder, "photos", "day1")).Parent.FullName;
+            foreach (var path in new[] { Path.Combine(photos, "a.jpg"), Path.Combine(photos, "day1", "b.jpg") })
+                using (var bitmap = new Bitmap(4, 4)) bitmap.Save(path, ImageFormat.Jpeg);
+            var output = Path.Combine(folder, "out");
+            var arguments = await CliParser.Parse(new[] { "-c", "convert to png", "-i", photos + Path.DirectorySeparatorChar, "-r", "-o", output });
+
+            // The controller's own input gathering, which Run calls behind the licence check.
+            var getFileInputs = typeof(CliController).GetMethod("GetFileInputs", BindingFlags.NonPublic | BindingFlags.Instance);
+            var inputs = await (Task<FileInput[]>)getFileInputs.Invoke(new CliController(arguments), null);
+            var runner = await RunAsync("convert to png", output, "<Folder>\\<FileName>.<Extension>", inputs);
+
+            Assert.Equal(new[] { Path.Combine(output, "photos", "a.png"), Path.Combine(output, "photos", "day1", "b.png") },
+                runner.Results.SelectMany(e => e.OutputFiles).OrderBy(e => e));
         }
 
         [Fact]
