@@ -39,9 +39,9 @@ namespace Valbera
                     {
                         var uri = new Uri(urls[i]);
                         var name = Path.GetFileName(Uri.UnescapeDataString(uri.AbsolutePath));
-                        var directory = Path.Combine(IntegrationUtils.GetTempDirectoryPath(), Guid.NewGuid().ToString("N"));
-                        Directory.CreateDirectory(directory);
-                        var path = Path.Combine(directory, string.IsNullOrWhiteSpace(name) ? "download" : name);
+                        if (string.IsNullOrWhiteSpace(name))
+                            name = "download";
+                        var path = IntegrationUtils.GetNamedTempFilePath(Path.GetFileNameWithoutExtension(name), Path.GetExtension(name).TrimStart('.'));
                         await client.DownloadFileTaskAsync(uri, path);
                         report.FilePath = path;
                         report.Success = true;

@@ -13,12 +13,24 @@ namespace Valbera.Integration
             return path;
         }
 
-        /// <summary>A path in a new folder of the temporary folder for a file with the given name and extension.</summary>
+        /// <summary>
+        /// A free path directly in the temporary folder for a file with the given name and extension (without dot,
+        /// may be empty): "Clipboard.png", else "Clipboard (1).png", …
+        /// </summary>
         public static string GetNamedTempFilePath(string name, string extension)
         {
-            var directory = Path.Combine(GetTempDirectoryPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(directory);
-            return Path.Combine(directory, name + "." + extension);
+            return GetNextAvailablePath(Path.Combine(GetTempDirectoryPath(), string.IsNullOrEmpty(extension) ? name : name + "." + extension));
+        }
+
+        /// <summary>The path if no file is there, else the first free one of "a (1).png", "a (2).png", …</summary>
+        public static string GetNextAvailablePath(string path)
+        {
+            var directory = Path.GetDirectoryName(path);
+            var name = Path.GetFileNameWithoutExtension(path);
+            var extension = Path.GetExtension(path);
+            for (var i = 1; File.Exists(path); i++)
+                path = Path.Combine(directory, $"{name} ({i}){extension}");
+            return path;
         }
 
         public static string GetDesktopDirectoryPath()

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using JalreTix;
 using Valbera.Core;
+using Valbera.Integration;
 using Valbera.Core.Plugins.Manifests.Parameters;
 using Valbera.Core.Plugins.Manifests.Parameters.Text;
 using Valbera.UI.ViewModels;
@@ -18,8 +21,15 @@ namespace Valbera.Tests
     /// writes for the agent (read back with the agent's own readers) and the command line.
     /// </summary>
     [Collection(TestEnvironment.SharedFiles)]
-    public class GuiTests
+    public class GuiTests : IClassFixture<ValberaServerFixture>
     {
+        private readonly ValberaServerFixture _server;
+
+        public GuiTests(ValberaServerFixture server)
+        {
+            _server = server;
+        }
+
         private static string ValberaData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera");
 
         private static UIMainWindowViewModel NewViewModel() => new UIMainWindowViewModel { LastCommandText = "convert to png", OutputPathTemplate = "<FileName>.<Extension>" };
@@ -47,6 +57,26 @@ namespace Valbera.Tests
             restored.LoadConfig(new XElement("Parameters", parameters.Parameters.Values));
             Assert.Equal("hello", restored.Value);
             Assert.Equal("Convert To Png", JalreTix.Utils.GetRecipeName(recipe));
+        }
+
+        [Fact]
+        public async Task PastedAndDownloadedFilesSitInTheTempFolderAndLeaveTheDefaultOutputFolderToTheDesktop()
+        {
+            var pasted = new[] { IntegrationUtils.GetNamedTempFilePath("Clipboard", "png") };
+            File.WriteAllText(pasted[0], "png");
+            pasted = pasted.Append(IntegrationUtils.GetNamedTempFilePath("Clipboard", "png")).ToArray();
+            var download = (await UrlInputHandler.Handle(_server.Url + "latest.xml", null, CancellationToken.None)).Single();
+
+            var files = pasted.Append(download.FilePath).ToArray();
+            Assert.NotEqual(pasted[0], pasted[1]);
+            Assert.StartsWith("latest", Path.GetFileName(download.FilePath));
+            Assert.All(files, e => Assert.Equal(IntegrationUtils.GetTempDirectoryPath(), Path.GetDirectoryName(e) + Path.DirectorySeparatorChar));
+            var viewModel = NewViewModel();
+            foreach (var file in files)
+                viewModel.InputFiles.Add(new UIFileItemViewModel(file, "png", null, null));
+            Assert.Equal(IntegrationUtils.GetDesktopDirectoryPath(), viewModel.OutputDirectory);
+            File.Delete(pasted[0]);
+            File.Delete(download.FilePath);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Valbera.Core;
 using Valbera.Core.Plugins.Manifests.Parameters;
+using Valbera.Core.Plugins.Manifests.Parameters.ImageResize;
 using Valbera.Integration;
 using Xunit;
 
@@ -47,6 +48,16 @@ namespace Valbera.Tests
             var cli = LoadParameters();
             cli.ForEach(e => e.Reset(new ParameterModel(loaded.Sequence[0].Parameters)));
             Assert.Equal(new[] { "jpg", "55", "Hi" }, cli.Select(e => e.ToString()));
+        }
+
+        [Fact]
+        public void AFileAwareParameterDescribesTheModelsFirstInputFileWhenReset()
+        {
+            var path = Path.Combine(TestEnvironment.NewFolder(), "a.png");
+            using (var bitmap = new System.Drawing.Bitmap(6, 4)) bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            var parameter = new ImageResizeParameter { Id = "Size" };
+            parameter.Reset(new ParameterModel(new Dictionary<string, object> { ["InputFiles"] = new[] { new FileInput(path, "png", null) } }));
+            Assert.Equal((6, 4), (parameter.SourcePixelWidth, parameter.SourcePixelHeight));
         }
 
         [Fact]

@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using CroplandWpf.Helpers;
 
 namespace CroplandWpf.Components
@@ -41,6 +44,21 @@ namespace CroplandWpf.Components
         {
             FullWidth = base.MeasureOverride(new Size(double.PositiveInfinity, constraint.Height)).Width;
             return base.MeasureOverride(constraint);
+        }
+
+        /// <summary>
+        /// A collapsed control is not measured by the layout, so its full width is measured here once the item
+        /// containers follow the change; the items come back when they fit again.
+        /// </summary>
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            if (Visibility == Visibility.Collapsed)
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    FullWidth = base.MeasureOverride(new Size(double.PositiveInfinity, double.PositiveInfinity)).Width;
+                    InvalidateMeasure();
+                }), DispatcherPriority.Loaded);
         }
     }
 }

@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Data;
 using LambdaConverters;
+using Valbera.Integration;
 
 namespace Valbera.UI.Shared
 {
@@ -39,5 +42,17 @@ namespace Valbera.UI.Shared
         /// </summary>
         public static readonly IValueConverter VisibleIfTrue = ValueConverter.Create<bool, Visibility>(
             e => e.Value ? Visibility.Visible : Visibility.Collapsed);
+
+        /// <summary>
+        /// A media stream as a file the media player can open: copied from its start into the temporary folder.
+        /// </summary>
+        public static readonly IValueConverter StreamToFileUri = ValueConverter.Create<Stream, Uri>(e =>
+        {
+            if (e.Value == null) return null;
+            var path = IntegrationUtils.GetNamedTempFilePath("Preview", "");
+            if (e.Value.CanSeek) e.Value.Position = 0;
+            using (var file = File.Create(path)) e.Value.CopyTo(file);
+            return new Uri(path);
+        });
     }
 }

@@ -157,11 +157,11 @@ namespace Valbera.UI.ViewModels
                 // set default output directory
                 if (InputFiles.Any() && !UserSelectedOutputDirectory)
                 {
-                    // Directory names are compared with a trailing backslash added, so files whose
+                    // Directory names are compared with a trailing separator added, so files whose
                     // folder equals the temp directory path don't count toward the default.
                     var tempPath = IntegrationUtils.GetTempDirectoryPath();
                     var dirs = InputFiles
-                        .Where(e => e.ExtendedFileInfo.DirectoryName + "\\" != tempPath)
+                        .Where(e => e.ExtendedFileInfo.DirectoryName + Path.DirectorySeparatorChar != tempPath)
                         .Select(e => e.ExtendedFileInfo.DirectoryName)
                         .Distinct();
 

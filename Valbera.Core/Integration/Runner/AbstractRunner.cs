@@ -174,7 +174,7 @@ namespace Valbera.Integration
                 case OutputFileNameConflictStrategies.Overwrite:
                     return path;
                 case OutputFileNameConflictStrategies.UseNextAvailableFilename:
-                    return GetNextAvailablePath(path);
+                    return IntegrationUtils.GetNextAvailablePath(path);
                 case OutputFileNameConflictStrategies.Warn:
                     switch (AskShouldReplaceIfFileExists(new FileInfo(path)))
                     {
@@ -200,20 +200,6 @@ namespace Valbera.Integration
                 && path.StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase)))
                 File.WriteAllText(path + ".lock", "");
             return path;
-        }
-
-        /// <summary>"a.png" gives the first free one of "a (1).png", "a (2).png", …</summary>
-        private static string GetNextAvailablePath(string path)
-        {
-            var directory = Path.GetDirectoryName(path);
-            var name = Path.GetFileNameWithoutExtension(path);
-            var extension = Path.GetExtension(path);
-            for (var i = 1; ; i++)
-            {
-                var candidate = Path.Combine(directory, $"{name} ({i}){extension}");
-                if (!File.Exists(candidate))
-                    return candidate;
-            }
         }
 
         private class OutputSkippedException : Exception

@@ -78,7 +78,7 @@ namespace Valbera.Core.Plugins.Manifests.Parameters
             return config;
         }
 
-        public void Reset(ParameterModel model)
+        public virtual void Reset(ParameterModel model)
         {
             SetValue(model[Id] ?? DefaultValue);
         }
