@@ -62,20 +62,20 @@ namespace Valbera.Tests
         [Fact]
         public async Task PastedAndDownloadedFilesSitInTheTempFolderAndLeaveTheDefaultOutputFolderToTheDesktop()
         {
-            var pasted = new[] { IntegrationUtils.GetNamedTempFilePath("Clipboard", "png") };
-            File.WriteAllText(pasted[0], "png");
-            pasted = pasted.Append(IntegrationUtils.GetNamedTempFilePath("Clipboard", "png")).ToArray();
+            var pasted = IntegrationUtils.GetNamedTempFilePath("Clipboard", "png");
+            File.WriteAllText(pasted, "png");
+            var pastedNext = IntegrationUtils.GetNamedTempFilePath("Clipboard", "png");
             var download = (await UrlInputHandler.Handle(_server.Url + "latest.xml", null, CancellationToken.None)).Single();
 
-            var files = pasted.Append(download.FilePath).ToArray();
-            Assert.NotEqual(pasted[0], pasted[1]);
+            var files = new[] { pasted, pastedNext, download.FilePath };
+            Assert.NotEqual(pasted, pastedNext);
             Assert.StartsWith("latest", Path.GetFileName(download.FilePath));
             Assert.All(files, e => Assert.Equal(IntegrationUtils.GetTempDirectoryPath(), Path.GetDirectoryName(e) + Path.DirectorySeparatorChar));
             var viewModel = NewViewModel();
             foreach (var file in files)
                 viewModel.InputFiles.Add(new UIFileItemViewModel(file, "png", null, null));
             Assert.Equal(IntegrationUtils.GetDesktopDirectoryPath(), viewModel.OutputDirectory);
-            File.Delete(pasted[0]);
+            File.Delete(pasted);
             File.Delete(download.FilePath);
         }
 
