@@ -38,6 +38,9 @@ namespace Valbera.UI
         public FileItemsViewSelector(FrameworkElement widthAutocompleteControl, RemovableItemsItemsControl removableItemsItemsControl, FrameworkElement buttonShowFilesSelector)
         {
             _removableItemsItemsControl = removableItemsItemsControl;
+            // Both fields are set before the bindings, whose first value already runs the check.
+            _widthFrameworkElement = widthAutocompleteControl;
+            _buttonShowAllFiles = buttonShowFilesSelector;
             // These one-way bindings keep both widths current, so every width change reaches
             // OnPropertyChanged and re-runs the check.
             BindingOperations.SetBinding(this,ItemsControlWidthProperty, new Binding()
@@ -46,14 +49,12 @@ namespace Valbera.UI
                 Path = new PropertyPath(RemovableItemsItemsControl.FullWidthProperty),
                 Mode = BindingMode.OneWay
             });
-            _widthFrameworkElement = widthAutocompleteControl;
             BindingOperations.SetBinding(this, ReferenceWidthProperty, new Binding()
             {
                 Source = _widthFrameworkElement,
                 Path = new PropertyPath(FrameworkElement.ActualWidthProperty),
                 Mode = BindingMode.OneWay
             });
-            _buttonShowAllFiles = buttonShowFilesSelector;
         }
 
         private readonly FrameworkElement _widthFrameworkElement;

@@ -54,8 +54,9 @@ namespace CroplandWpf.Components
             var frameworkParent = Children.OfType<FrameworkElement>();
             foreach (var element in frameworkParent)
             {
-                // Made visible first so its desired width is not that of a collapsed element.
+                // Made visible and measured first so its desired width is not that of a collapsed element.
                 element.Visibility = Visibility.Visible;
+                element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 var elementWidth = element.DesiredSize.Width;
                 element.Visibility = (elementWidth + renderedWidth <= AvailableWidth) ? Visibility.Visible : Visibility.Collapsed;
                 // Hidden widths still count, so one too-wide element also hides everything after

@@ -35,10 +35,9 @@ namespace CroplandWpf.Components
         {
             base.OnPreviewMouseDown(e);
 
-            if (Command != null)
+            // A command that reports disabled is not executed.
+            if (Command != null && Command.CanExecute(CommandParameter))
             {
-                // CanExecute is not consulted, so the command executes even when it reports
-                // disabled.
                 Command.Execute(CommandParameter);
             }
         }

@@ -1,6 +1,5 @@
 namespace CroplandWpf.Components
 {
-    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
 
@@ -19,10 +18,10 @@ namespace CroplandWpf.Components
 
         /// <summary>
         /// Both derived flags have private setters and change only when CreditsAmountString
-        /// changes.
+        /// changes; the empty flag starts true to match the default empty text.
         /// </summary>
         public static readonly DependencyProperty CreditsAmountIsEmptyProperty =
-            DependencyProperty.Register(nameof(CreditsAmountIsEmpty), typeof (bool), typeof (CreditsCountPresenter), new PropertyMetadata(false));
+            DependencyProperty.Register(nameof(CreditsAmountIsEmpty), typeof (bool), typeof (CreditsCountPresenter), new PropertyMetadata(true));
 
         public string CreditsAmountString
         {
@@ -84,9 +83,8 @@ namespace CroplandWpf.Components
             {
                 Visibility = Visibility.Visible;
                 CreditsAmountIsEmpty = false;
-                // Judged only by the last character, so "1" and "21" are both singular but "11"
-                // also is.
-                IsSingular = CreditsAmountString.Last() == '1';
+                // Only an amount of exactly one takes the singular " credit".
+                IsSingular = CreditsAmountString.Trim() == "1";
             }
         }
     }

@@ -65,9 +65,9 @@ namespace CroplandWpf.Components
 				|| Equals(e.Property, DataGridColumnHelper.VerticalScrollBarWidthInheritedProperty)
 				|| Equals(e.Property, IsOperationalProperty))
 			{
-				// When IsOperational turns false nothing runs, so the target keeps its last
-				// reduced padding rather than going back to OriginalPadding.
-				if (IsOperational)
+				// When IsOperational turns false the target goes back to OriginalPadding; while
+				// it stays false nothing runs.
+				if (IsOperational || Equals(e.Property, IsOperationalProperty))
 				{
 					UpdateTargetPadding();
 				}

@@ -36,7 +36,7 @@ namespace CroplandWpf.Components
         {
             Rating rt = sender as Rating;
             // Keeps the stars in step when Value changes through a binding, which bypasses the
-            // clamping setter.
+            // setter; CoerceValueCallback has already clamped the value.
             int value = (int)e.NewValue;
             rt.UpdateRating(value);
         }
@@ -46,9 +46,15 @@ namespace CroplandWpf.Components
                 "Value", typeof(int), typeof(Rating),
                 new FrameworkPropertyMetadata(
                     0,
-                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PropertyChangedCallback));
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PropertyChangedCallback, CoerceValueCallback));
+
+        private static object CoerceValueCallback(DependencyObject sender, object value)
+        {
+            return System.Math.Max(0, System.Math.Min((int)value, ((Rating)sender)._max));
+        }
+
         /// <summary>
-        /// Values are clamped to 0.._max only when set through this property.
+        /// Values are clamped to 0.._max however they are set.
         /// </summary>
         public int Value
         {

@@ -9,7 +9,7 @@ namespace CroplandWpf.Components
     {
         public static readonly DependencyProperty IsErrorProperty = DependencyProperty.Register("IsError", typeof(bool), typeof(RemovableItemContentControl), new PropertyMetadata(false));
         public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register("IsPressed", typeof(bool), typeof(RemovableItemContentControl), new PropertyMetadata(false));
-        public static readonly DependencyProperty IsReadyForDropProperty = DependencyProperty.Register("IsReadyForDropProperty", typeof(bool), typeof(RemovableItemContentControl), new PropertyMetadata());
+        public static readonly DependencyProperty IsReadyForDropProperty = DependencyProperty.Register("IsReadyForDrop", typeof(bool), typeof(RemovableItemContentControl), new PropertyMetadata());
         /// <summary>
         /// No default is given, so the brush is null until set.
         /// </summary>

@@ -28,6 +28,7 @@ namespace CroplandWpf.Components
             var dragAndDropper = new ItemsControlDragAndDropper();
             AllowDrop = true;
             PreviewMouseLeftButtonDown += (sender, e) => dragAndDropper.OnItemsControlMouseLeftButtonDown(sender, e, Window.GetWindow(this));
+            PreviewMouseLeftButtonUp += dragAndDropper.OnItemsControlMouseLeftButtonUp;
             MouseMove += (sender, e) =>
             {
                 if (e.LeftButton == MouseButtonState.Pressed)

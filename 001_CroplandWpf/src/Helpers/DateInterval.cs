@@ -81,12 +81,12 @@ namespace CroplandWpf.Helpers
 
                 case DateIntervalType.ThisWeek:
 
-                    // Shifts by DayOfWeek and then adds a day, so the week runs Monday to Sunday.
-                    // Example: Wednesday the 10th (DayOfWeek 3) gives Monday the 7th 00:00 to
-                    // Sunday the 14th 23:59:59.
-                    dt1 = dtNow.Date.AddDays(-1 * (int)DateTime.Now.DayOfWeek).AddDays(1);
+                    // Shifts back by the days since Monday (Sunday counts as 6), so the week runs
+                    // Monday to Sunday. Example: Wednesday the 10th (DayOfWeek 3) gives Monday the
+                    // 8th 00:00 to Sunday the 14th 23:59:59.
+                    dt1 = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7));
 
-                    dt2 = dtNow.Date.AddDays(7 - (int)dtNow.DayOfWeek).AddDays(1).AddSeconds(-1);
+                    dt2 = dt1.AddDays(7).AddSeconds(-1);
 
                     break;
 
@@ -112,9 +112,9 @@ namespace CroplandWpf.Helpers
 
                 case DateIntervalType.LastWeek:
 
-                    // Example: Wednesday the 10th gives 10 - 3 - 6 = Monday the 1st, ending Sunday
+                    // Example: Wednesday the 10th gives 10 - 2 - 7 = Monday the 1st, ending Sunday
                     // the 7th 23:59:59.
-                    dt1 = dtNow.Date.AddDays(-1 * (int)dtNow.DayOfWeek).AddDays(-6);
+                    dt1 = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7)).AddDays(-7);
 
                     dt2 = dt1.AddDays(7).AddSeconds(-1);
 

@@ -15,7 +15,7 @@ namespace CroplandWpf.Helpers
 {
     /// <summary>
     /// Keeps drag state between the handlers of one ItemsControl. Mouse down sets it, and it is
-    /// cleared after DoDragDrop returns.
+    /// cleared when the button is released or after DoDragDrop returns.
     /// </summary>
     internal class ItemsControlDragAndDropper
     {
@@ -57,6 +57,11 @@ namespace CroplandWpf.Helpers
 
             _draggedItemIndex = ItemUtils.GetItemIndex(itemsControl, _draggedData);
 
+        }
+
+        public void OnItemsControlMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            CleanUpData();
         }
 
         public void OnItemsContorolDragEnter(object sender, DragEventArgs e)
@@ -138,6 +143,8 @@ namespace CroplandWpf.Helpers
             }
             object dataUnderMouse = ItemUtils.GetItemData(itemsControl, e.OriginalSource as DependencyObject);
             DropItemAt(ItemUtils.GetItemIndex(itemsControl, dataUnderMouse), itemsControl);
+            // No DragLeave follows a drop, so the highlighted target is restored here.
+            OnItemsControlDragLeave(sender, e);
         }
 
         public void OnItemsControlDragLeave(object sender, DragEventArgs e)

@@ -97,19 +97,23 @@ namespace CroplandWpf.MVVM
         }
 
         /// <summary>
-        /// Last CanExecute result. Only a change in the result calls InvalidateRequerySuggested; it
-        /// starts false, so the first true result triggers one requery.
+        /// Last CanExecute result and its parameter. Only a change in the result for the same
+        /// parameter calls InvalidateRequerySuggested, so controls that share the command with other
+        /// parameters do not requery each other without end; it starts false for a null parameter,
+        /// so the first true result for null triggers one requery.
         /// </summary>
         bool canExecuteCache;
+        object canExecuteCacheParameter;
         public bool CanExecute(object parameter)
         {
             if (canExecute == null) return true;
             var temp = canExecute(parameter);
-            if (canExecuteCache != temp)
+            if (canExecuteCache != temp && Equals(canExecuteCacheParameter, parameter))
             {
-                canExecuteCache = temp;
                 System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }
+            canExecuteCache = temp;
+            canExecuteCacheParameter = parameter;
             return canExecuteCache;
         }
 

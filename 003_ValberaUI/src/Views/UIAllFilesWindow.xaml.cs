@@ -12,7 +12,7 @@ namespace Valbera.UI.Views
     public partial class UIAllFilesWindow : Window
     {
         /// <summary>
-        /// -1 means no row was under the cursor at mouse down; Drop then ignores the drag.
+        /// -1 means no drag from a row of this grid is under way; Drop then ignores the drag.
         /// </summary>
         int rowIndex = -1;
 
@@ -65,7 +65,10 @@ namespace Valbera.UI.Views
             DataGridAllFiles.SelectedIndex = rowIndex;
             var selectedItem = DataGridAllFiles.Items[rowIndex] as UIFileItemViewModel;
             if (selectedItem == null)
+            {
+                rowIndex = -1;
                 return;
+            }
             DragDropEffects dragdropeffects = DragDropEffects.Move;
             // DoDragDrop blocks until the drop ends, so Drop runs while rowIndex still holds the
             // source row.
@@ -73,6 +76,7 @@ namespace Valbera.UI.Views
             {
                 DataGridAllFiles.SelectedItem = selectedItem;
             }
+            rowIndex = -1;
         }
 
         private void ButtonDeleteFiles_Click(object sender,RoutedEventArgs e)

@@ -132,9 +132,9 @@ namespace Valbera.UI.Views
         private void DebugBlueprintXml_Click(object sender, RoutedEventArgs e)
         {
             var viewModel = (UIMainWindowViewModel) DataContext;
-            // GetTempFileName creates an empty file; appending ".xml" gives a second path, so the
-            // shell opens it with whatever program handles XML.
-            var tempFileName = Path.GetTempFileName() + ".xml";
+            // A random name in the temp folder, creating no other file; ".xml" makes the shell open
+            // it with whatever program handles XML.
+            var tempFileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
             File.WriteAllText(tempFileName, viewModel.DebugBlueprintXml);
             Process.Start(tempFileName);
         }
