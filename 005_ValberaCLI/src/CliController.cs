@@ -199,8 +199,7 @@ namespace Valbera.CLI
             }
 
             var filesNotMatchedByBlueprint = fileInputs.Where(e => !blueprint.CanHandleFileType(e.FileTypeId)).ToList();
-            // Unmatched files are reported but the run goes on. Only the files that match are
-            // actually usable.
+            // Unmatched files fail the run, as a command line can't ask whether to run without them.
             if (filesNotMatchedByBlueprint.Any())
             {
                 var fileCount = filesNotMatchedByBlueprint.Count();
@@ -209,6 +208,7 @@ namespace Valbera.CLI
                 var filePathOfFirstNonMatchingFile = await filesNotMatchedByBlueprint.First().GetContentPathAsync();
                 Logger.Error($"Can't find a matching '{skillVerbLower}' skill for '{filePathOfFirstNonMatchingFile}'" +
                              (fileCount > 1 ? $" and {fileCount - 1} other file{(fileCount > 2 ? "s" : "")}." : ""));
+                return ExitCode.Failed;
             }
 
             if (_arguments.Recipe.OutputDirectory.IsNullOrEmpty())

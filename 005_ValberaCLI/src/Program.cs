@@ -40,6 +40,7 @@ namespace Valbera.CLI
                 // the command line in effect.
                 ex.ToExceptionless().AddObject(_arguments).Submit();
                 AlertHelpers.ShowException(ex, _arguments);
+                exitCode = ExitCode.Failed;
             }
 
             // Exit runs after both success and failure, so settings are saved and temp files

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -146,6 +147,26 @@ namespace Valbera.Tests
             Assert.Equal("80", arguments.Recipe.Sequence.Single().Parameters["Quality"]);
             Assert.Equal(OutputFileNameConflictStrategies.UseNextAvailableFilename, arguments.Recipe.OutputFileNameConflictStrategy);
             await Assert.ThrowsAsync<ArgumentException>(() => CliParser.Parse(new[] { "--bogus", "-i", "a.png" }));
+
+            // The program itself ends on such a mistake with Failed (in a temp folder of its own, which it clears).
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "valberacli.exe");
+            var onMono = Type.GetType("Mono.Runtime") != null;
+            var start = new ProcessStartInfo(onMono ? "mono" : exe, (onMono ? $"\"{exe}\" " : "") + "--bogus") { UseShellExecute = false, RedirectStandardError = true };
+            start.EnvironmentVariables["TMPDIR"] = folder;
+            using (var cli = Process.Start(start))
+            {
+                Assert.Contains("'--bogus'", cli.StandardError.ReadToEnd());
+                cli.WaitForExit();
+                Assert.Equal(ExitCode.Failed, cli.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void AProgressColumnShortensANameWhoseExtensionIsWiderThanTheColumn()
+        {
+            var part = typeof(ProgressBarManager.ProgressBar).GetMethod("Part", BindingFlags.NonPublic | BindingFlags.Static);
+            var segment = part.Invoke(null, new object[] { "abcd.verylongextension", ConsoleColor.White, 10 });
+            Assert.Equal("abcd.ve...", segment.GetType().GetProperty("Text").GetValue(segment));
         }
     }
 }

@@ -97,7 +97,7 @@ namespace Valbera.CLI.Progress
                 if (segment.Background != null)
                     Console.BackgroundColor = (ConsoleColor)segment.Background;
                 Console.Write(segment.Text);
-                lineLength = segment.Text.Length;
+                lineLength += segment.Text.Length;
                 Console.ForegroundColor = oldForeground;
                 Console.BackgroundColor = oldBackground;
             }
@@ -191,7 +191,8 @@ namespace Valbera.CLI.Progress
         public ProgressBar Spawn(string[] input)
         {
             var progressBar = new ProgressBar(input);
-            _progressBars.Add(progressBar);
+            lock ((object)timer ?? _progressBars)
+                _progressBars.Add(progressBar);
             return progressBar;
         }
 
@@ -393,7 +394,7 @@ namespace Valbera.CLI.Progress
                 }
                 else
                 {
-                    colWidth = colWidth2 = tempWidth / 2;
+                    colWidth = colWidth2 = (tempWidth - 1) / 2;
                 }
 
                 var rows = JoinColumns(columns, Column(_input, color: _finished ? FinishedColor : InProgressColor, colWidth: colWidth));
@@ -418,7 +419,7 @@ namespace Valbera.CLI.Progress
                 {
                     var lastDot = text.LastIndexOf('.');
                     
-                    if (lastDot != -1 && lastDot > 3)
+                    if (lastDot != -1 && lastDot > 3 && colWidth >= 3 + (length - lastDot))
                         text = text.Substring(0, colWidth - (3 + (length - lastDot))) + "..." + text.Substring(lastDot + 1);
                     else
                         text = text.Substring(0, colWidth - 3) + "...";
