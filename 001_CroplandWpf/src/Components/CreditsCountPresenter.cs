@@ -1,5 +1,6 @@
 namespace CroplandWpf.Components
 {
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
 
@@ -83,8 +84,9 @@ namespace CroplandWpf.Components
             {
                 Visibility = Visibility.Visible;
                 CreditsAmountIsEmpty = false;
-                // Only an amount of exactly one takes the singular " credit".
-                IsSingular = CreditsAmountString.Trim() == "1";
+                // Judged by the last character, so "1" and "21" are singular; amounts ending in "11"
+                // are not.
+                IsSingular = CreditsAmountString.Last() == '1' && !CreditsAmountString.EndsWith("11");
             }
         }
     }
