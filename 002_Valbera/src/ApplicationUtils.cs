@@ -168,7 +168,9 @@ namespace Valbera {
                 proc.StartInfo.UseShellExecute = true;
                 proc.Start();
             }
-            catch(Exception) { }
+            catch(Exception _ex) {
+                AlertHelpers.ShowException(_ex, header: "Failed to open the file.");
+            }
         }
 
         private static string _CleanBrowserPath(string p) {
@@ -237,6 +239,7 @@ namespace Valbera {
                     // cannot hold up the dir process while this thread waits on it.
                     string processString = _processControl.StandardOutput.ReadToEnd();
                     _processControl.WaitForExit();
+                    _processControl.Dispose();
                     eventLog.WriteEntry(processString);
                     // Registration is skipped only when both srm.exe and the shell DLL show up in
                     // the listing of the target folder; if either is missing, all three files are
@@ -270,6 +273,9 @@ namespace Valbera {
                 // Failures are only logged to the Application event log and never reach the
                 // caller.
                 eventLog.WriteEntry("StoreShellActions Message=" + ex.Message + " Stacktrace=" + ex.StackTrace);
+            }
+            finally {
+                eventLog.Dispose();
             }
         }
 

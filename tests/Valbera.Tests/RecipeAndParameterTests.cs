@@ -5,8 +5,15 @@ using System.Linq;
 using System.Xml.Linq;
 using Valbera.Core;
 using Valbera.Core.Plugins.Manifests.Parameters;
+using Valbera.Core.Plugins.Manifests.Parameters.DateTime;
 using Valbera.Core.Plugins.Manifests.Parameters.ImageResize;
+using Valbera.Core.Plugins.Manifests.Parameters.Options;
 using Valbera.Integration;
+using Valbera.Plugins.Manifests.Parameters;
+using Valbera.Plugins.Manifests.Parameters.DateTime;
+using Valbera.Plugins.Manifests.Parameters.Options;
+using Valbera.UI.Parameters.DateTime;
+using Valbera.UI.Parameters.Options;
 using Xunit;
 
 namespace Valbera.Tests
@@ -73,6 +80,27 @@ namespace Valbera.Tests
             parameters[0].WriteValues(model);
             Assert.False(new ExpressionEvaluator(model).Eval<bool>(parameters[1].ShowIfExpression));
             Assert.Throws<FormatException>(() => new ExpressionEvaluator(model).Eval<bool>("Quality == (80"));
+        }
+
+        [Fact]
+        public void ParameterControllersRaiseValueChangedForEditsOnly()
+        {
+            var date = (DateTimeParameter)AbstractParameter.Create(XElement.Parse("<DateTime Id='When' HelpUrl='help/when.html' />"));
+            var options = (OptionsParameter)AbstractParameter.Create(XElement.Parse("<Options Id='Mode' Default='a'><Item Id='a' /><Item Id='b' /></Options>"));
+            var controllers = new List<IParameterController> { new DateTimeParameterController(date), new OptionsParameterController(options) };
+            var raised = new List<object>();
+            controllers.ForEach(e => e.ValueChanged += (sender, args) => raised.Add(args.Value));
+
+            // A relative help address leaves the link without a Uri; building the view does not fail.
+            var dateModel = (UIDateTimeParameterViewModel)controllers[0].Model;
+            var optionsModel = (UIOptionsParameterViewModel)controllers[1].Model;
+            Assert.Null(dateModel.HelpLink.Url);
+            Assert.Empty(raised);
+
+            dateModel.Value = new DateTime(2024, 5, 1);
+            optionsModel.SelectedItem = optionsModel.Items[1];
+            Assert.Equal(new object[] { new DateTime(2024, 5, 1), "b" }, raised);
+            Assert.Equal((new DateTime(2024, 5, 1), "b"), (date.Value, options.Value.Id));
         }
 
         [Fact]

@@ -635,8 +635,8 @@ namespace Valbera.UI.Controllers
                 ViewModel.GeneratePreviewFailed = false;
                 try
                 {
-                    await _previewController.Initialize(GetSelectedFileInput(), View.PreviewContainerSize.Width, View.PreviewContainerSize.Height).ConfigureAwait(false);
-                    await UpdatePreviewAsync().ConfigureAwait(false);
+                    await _previewController.Initialize(GetSelectedFileInput(), View.PreviewContainerSize.Width, View.PreviewContainerSize.Height);
+                    await UpdatePreviewAsync();
                 }
                 catch (TaskCanceledException)
                 {
@@ -1822,6 +1822,9 @@ namespace Valbera.UI.Controllers
             {
                 var query = new CommandRecommendationsService.CommandRecommendationsQuery(CoreUtils.ClientKey!.Value, 3, 3, fileTypeIds, "en");
                 var recommendations = await _recommendationsService.GetCommandRecommendations(query);
+                // A later drag of other file types has taken over the drop zone.
+                if (_currentDropFileTypeIds != joinedFileTypeIds)
+                    return;
                 ViewModel.DropRecommendations = new ObservableCollection<UIRecommendationViewModel>();
                 ViewModel.DroppingFileSkills = recommendations.TotalCount;
                 // The lock is shared with SetRecommendationsAsync so the two fills of
@@ -1922,6 +1925,8 @@ namespace Valbera.UI.Controllers
             }
             catch (Exception ex)
             {
+                // Cleared so the same file types ask again next time.
+                _recommendationsFileTypesIds = null;
                 ex.ToExceptionless().AddObject(fileTypeIds, "fileTypeIds").MarkAsCritical().Submit();
             }
         }
@@ -2032,13 +2037,28 @@ namespace Valbera.UI.Controllers
                     path = input;
                 }
                 // Directories are expanded recursively. Paths that are neither a file nor a
-                // directory are skipped silently.
+                // directory are skipped silently. A folder that can't be read ends the listing
+                // with a message; the files listed before it stay.
                 if (Directory.Exists(path))
-                    newPaths.AddRange(Directory.EnumerateFiles(path, "*.*", System.IO.SearchOption.AllDirectories).Select(e => (
-                        file: e,
-                        folder: new DirectoryInfo(path).Name + "\\" + Path.GetDirectoryName(e).Substring(path.Length),
-                        tag
-                    )));
+                    try
+                    {
+                        newPaths.AddRange(Directory.EnumerateFiles(path, "*.*", System.IO.SearchOption.AllDirectories).Select(e => (
+                            file: e,
+                            folder: new DirectoryInfo(path).Name + "\\" + Path.GetDirectoryName(e).Substring(path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length),
+                            tag
+                        )));
+                    }
+                    catch (System.UnauthorizedAccessException ex)
+                    {
+                        MessageBoxService.Show(
+                            new MessageBoxInfo()
+                            {
+                                IconBrushKey = null,
+                                Title = "Unable to access path",
+                                Content = $@"Valbera is unable to access a folder in ""{path}"".{Environment.NewLine}{Environment.NewLine}{ex.Message}",
+                                Buttons = MessageBoxButtons.OK,
+                            });
+                    }
                 else if (System.IO.File.Exists(path))
                     newPaths.Add((file: path, folder: null, tag));
             }

@@ -65,8 +65,8 @@ namespace Valbera.Plugins.Manifests.Parameters
 			// A help link is shown when either a URL or a tooltip exists. With only a tooltip, the
 			// link's Uri is null and clicking does nothing.
 			Model.HasHelpLink = !string.IsNullOrEmpty(Parameter.HelpUrl) || !string.IsNullOrEmpty(Parameter.HelpTooltip);
-			// new Uri throws on a relative or malformed HelpUrl.
-			Model.HelpLink = new UILinkViewModel(Parameter.HelpTooltip, !string.IsNullOrEmpty(Parameter.HelpUrl) ? new Uri(Parameter.HelpUrl) : null, new DelegateCommand(url => OpenHelpLink((Uri)url)));
+			// A relative or malformed HelpUrl gives no Uri either.
+			Model.HelpLink = new UILinkViewModel(Parameter.HelpTooltip, Uri.TryCreate(Parameter.HelpUrl, UriKind.Absolute, out var helpUrl) ? helpUrl : null, new DelegateCommand(url => OpenHelpLink((Uri)url)));
 			Model.Required = Parameter.Required;
 			Model.DefaultValue = Parameter.DefaultValue;
 		}

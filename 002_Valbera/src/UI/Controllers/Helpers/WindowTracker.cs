@@ -71,6 +71,8 @@ namespace Valbera.UI.Controllers.Helpers
 
 			if (!_isInPositionOrSizeSaving)
 			{
+				// Set before the thread starts, so the next move event sees it.
+				_isInPositionOrSizeSaving = true;
 				// Runs on a separate thread so the wait below never blocks the GUI thread while
 				// the user drags.
 				var t = new System.Threading.Thread(ThreadSaveWindowSizeAndPosition);
@@ -131,8 +133,6 @@ namespace Valbera.UI.Controllers.Helpers
 		{
 			try
 			{
-				_isInPositionOrSizeSaving = true;
-
 				// Save the window size and position only after things have calmed down,
 				// then massage it back to the GUI thread to actually *do* it.
 				while ((DateTime.Now - _dtLastPositionOrSizeChanged).TotalMilliseconds < 500)

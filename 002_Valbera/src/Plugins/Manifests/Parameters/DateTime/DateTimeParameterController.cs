@@ -25,14 +25,13 @@ namespace Valbera.Plugins.Manifests.Parameters.DateTime
             this.Model.Value = Parameter.Value;
         }
 
-        /// <summary>
-        /// Unlike the other controllers, a date edit updates the parameter without raising a value
-        /// change.
-        /// </summary>
         protected override void OnModelPropertyChanged(string property)
         {
             if (property == "Value")
+            {
                 Parameter.Value = this.Model.Value;
+                OnValueChanged(Parameter.Value);
+            }
         }
     }
 }

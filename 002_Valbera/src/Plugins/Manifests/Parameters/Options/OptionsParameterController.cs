@@ -43,10 +43,6 @@ namespace Valbera.Plugins.Manifests.Parameters.Options
 			// Throws if Parameter.Value is not among Parameter.Items.
 			Model.SelectedItem = Parameter.Value != null ? _itemsMap.Forward[Parameter.Value] : null;
 			_syncing = false;
-
-			// Raised unconditionally after every sync, including the lazy first build, with the
-			// selected Id or null.
-			OnValueChanged(Parameter.Value?.Id);
 		}
 
 		protected override void OnModelPropertyChanged(string property)
