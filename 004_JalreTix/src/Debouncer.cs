@@ -48,6 +48,7 @@ namespace JalreTix
             {
                 previousCancellationToken.Cancel();
                 previousCancellationToken.Dispose();
+                previousCancellationToken = null;
             }
         }
 

@@ -72,13 +72,14 @@ namespace JalreTix
 
                 if (!aborted)
                 {
-                    // Cancelling ct ends this wait with an exception that leaves the method before
-                    // any result toast.
+                    // Cancelling ct kills the process and leaves the method with an exception
+                    // before any result toast.
                     await Task.Run(() =>
                     {
                         process.WaitForExit();
                     }, ct);
                 }
+                ct.ThrowIfCancellationRequested();
 
                 try
                 {

@@ -14,9 +14,9 @@ namespace JalreTix
 		readonly Action _onUpdate;
 		private FileSystemWatcher _watcher;
 		/// <summary>
-		/// Static, so bursts are counted across every monitor instance.
+		/// Per monitor, so a burst on one file does not swallow another file's callback.
 		/// </summary>
-		private static int _fileSystemWatcherCounts;
+		private int _fileSystemWatcherCounts;
 
 		public FileMonitor(string filePath, Action onUpdate)
 		{

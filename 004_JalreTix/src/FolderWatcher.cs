@@ -146,28 +146,37 @@ namespace JalreTix
         /// </summary>
         private async Task OnCreated(object sender, FileSystemEventArgs e)
         {
-            var allpaths = (Directory.Exists(e.FullPath) ? Directory.GetFiles(e.FullPath, "*", SearchOption.AllDirectories) : new[] { e.FullPath });
+            string[] allpaths;
+            try
+            {
+                allpaths = (Directory.Exists(e.FullPath) ? Directory.GetFiles(e.FullPath, "*", SearchOption.AllDirectories) : new[] { e.FullPath });
+            }
+            catch (Exception)
+            {
+                // The folder was removed or renamed before it could be listed.
+                return;
+            }
             foreach (var path in allpaths)
             {
-                // Return, not continue: one missing, system, temporary, hidden or unreadable file
-                // drops the rest of this event, debounce included.
+                // A missing, system, temporary, hidden or unreadable file is skipped; the rest of
+                // the event still goes on.
                 if (!File.Exists(path))
-                    return;
+                    continue;
                 try
                 {
                     FileAttributes attributes = File.GetAttributes(path);
                     if (attributes.HasFlag(FileAttributes.System) || attributes.HasFlag(FileAttributes.Temporary) || attributes.HasFlag(FileAttributes.Hidden))
-                        return;
+                        continue;
                 }
                 catch (Exception)
                 {
-                    return;
+                    continue;
                 }
 
 
                 // Filter on lock files
                 if (path.EndsWith(".lock"))
-                    return;
+                    continue;
                 var lockFile = path + ".lock";
                 // A matching .lock file marks the file as skipped once; the marker is consumed and
                 // the file is not queued.
@@ -178,7 +187,7 @@ namespace JalreTix
                         File.Delete(lockFile);
                     }
                     catch (Exception) { }
-                    return;
+                    continue;
                 }
 
                 lock (_pathsLock)
@@ -193,7 +202,9 @@ namespace JalreTix
                 lock (_pathsLock)
                 {
                     // The lock keeps paths added during the handoff out of a batch that is being
-                    // cleared.
+                    // cleared; an event whose files were all skipped sends no job.
+                    if (_paths.Count == 0)
+                        return;
                     if (_config.RunInAgent)
                     {
                         _scheduler.EnqueueMessage(new AgentMessage()

@@ -105,17 +105,21 @@ namespace JalreTix
 
         /// <summary>
         /// The result of registration is ignored, so a gesture already taken elsewhere is skipped
-        /// silently.
+        /// silently, as is a missing or unparseable gesture or one without a modifier.
         /// </summary>
         public HotkeyWatch(Scheduler scheduler, HotkeyConfig config, ToasterManager toasterManager)
         {
             _scheduler = scheduler;
             _config = config;
 
-            HotkeyManager.RegisterHotKey(config.Hotkey, () =>
+            try
             {
-                OnHotKey();
-            });
+                HotkeyManager.RegisterHotKey(config.Hotkey, () =>
+                {
+                    OnHotKey();
+                });
+            }
+            catch (Exception) { }
         }
 
         /// <summary>

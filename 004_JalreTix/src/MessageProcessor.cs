@@ -66,14 +66,21 @@ namespace JalreTix
                 foreach (var file in folder.GetFiles().AsEnumerable().OrderBy(c => c.CreationTimeUtc).ToList())
                 {
                     var path = file.FullName;
-                    using (var stream = File.OpenRead(path))
+                    try
                     {
-                        // A file that cannot be read or deserialized throws here, out of the loop,
-                        // and later files wait for the next event.
-                        var message = (AgentMessage)_xmlSerializer.Deserialize(stream);
-                        message.MessageFilePath = path;
-                        stream.Close();
-                        _scheduler.EnqueueMessage(message);
+                        using (var stream = File.OpenRead(path))
+                        {
+                            // A file that cannot be read or deserialized (yet) is skipped and kept
+                            // for the next pass; later files still run.
+                            var message = (AgentMessage)_xmlSerializer.Deserialize(stream);
+                            message.MessageFilePath = path;
+                            stream.Close();
+                            _scheduler.EnqueueMessage(message);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        continue;
                     }
 
                     // Deleted after enqueueing; the processed handler also deletes it, so a

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using JalreTix;
 using Recipe = Valbera.Core.Recipe;
 using Xunit;
@@ -26,8 +27,17 @@ namespace Valbera.Tests
                 File.WriteAllText(file, "a");
                 Thread.Sleep(2500);
                 Assert.False(File.Exists(file + ".lock"));
+                Assert.DoesNotContain("Recipe 'Skip'", ToastLog());
+
+                // In a folder moved in, the marked and the hidden file are skipped and the rest still run.
+                var moved = TestEnvironment.NewFolder();
+                File.WriteAllText(Path.Combine(moved, "b.txt.lock"), "");
+                foreach (var name in new[] { "b.txt", ".c.txt", "d.txt" })
+                    File.WriteAllText(Path.Combine(moved, name), name);
+                Directory.Move(moved, Path.Combine(folder, "sub"));
+                var log = WaitForToast("Recipe 'Skip' Failed");
+                Assert.Contains($"Recipe 'Skip' Started | {Path.Combine(folder, "sub", "d.txt")} [", log);
             }
-            Assert.DoesNotContain("Recipe 'Skip'", ToastLog());
         }
 
         [Fact]
@@ -39,6 +49,10 @@ namespace Valbera.Tests
             Directory.CreateDirectory(messages);
             var message = Path.Combine(messages, "m.xml");
             File.WriteAllText(message, $"<AgentMessage><FileInputPaths><string>{input}</string></FileInputPaths><RecipePath>{SaveRecipe("message job")}</RecipePath></AgentMessage>");
+            // An older file still being written is skipped and kept; the newer message still runs.
+            var partial = Path.Combine(messages, "partial.xml");
+            File.WriteAllText(partial, "<AgentMessage><FileInputPaths>");
+            File.SetLastWriteTimeUtc(partial, DateTime.UtcNow.AddHours(-1));
 
             new MessageProcessor(new Scheduler(new ToasterManager())).Init();
 
@@ -46,6 +60,7 @@ namespace Valbera.Tests
             Assert.Contains($"Recipe 'Message Job' Started | {input}", log);
             Assert.Contains("licence", log);
             Assert.False(File.Exists(message));
+            Assert.True(File.Exists(partial));
             // The processor keeps watching; a new folder is out of its sight for the other tests.
             Directory.Delete(messages, true);
         }
@@ -66,6 +81,20 @@ namespace Valbera.Tests
             Assert.Single(log.Split('\n'), l => l.Contains("Recipe 'Batch Job' Started") && l.Contains("+1 Files"));
             // One job: its start and its end, and no second job for an empty batch.
             Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Recipe 'Batch Job'")));
+        }
+
+        [Fact]
+        public async Task DebouncerRunsAgainAfterACancel()
+        {
+            var debouncer = new Debouncer(TimeSpan.FromMilliseconds(10));
+            var runs = 0;
+            var cancelled = debouncer.Debounce(() => runs++);
+            debouncer.Cancel();
+            await cancelled;
+            await debouncer.Debounce(() => runs++);
+            debouncer.Cancel();
+            debouncer.Dispose();
+            Assert.Equal(1, runs);
         }
 
         private static string SaveRecipe(string name)
