@@ -31,7 +31,7 @@ namespace JalreTix
 			_scheduler = new Scheduler(_toasterManager);
 			// Deletes the source message file once its run is processed; hotkey and folder
 			// messages have no path and are skipped.
-			_scheduler.Processed += (e, args) =>
+			_scheduler.Processed += (sender, args) =>
 			{
 				var messageFilePath = args.Message.MessageFilePath;
 				if (!string.IsNullOrEmpty(messageFilePath) && File.Exists(messageFilePath))
@@ -53,13 +53,13 @@ namespace JalreTix
 
 		private void SetupTrayIcon()
 		{
-			MenuItem openOption1 = new MenuItem("Open Valbera", Open) { Tag = "Open" };
-			MenuItem exitOption3 = new MenuItem("Exit", Exit);
+			MenuItem openItem = new MenuItem("Open Valbera", Open) { Tag = "Open" };
+			MenuItem exitItem = new MenuItem("Exit", Exit);
 
 			_notifyIcon = new NotifyIcon
 			{
 				Icon = Resources.Valbera,
-				ContextMenu = new ContextMenu(new[] { openOption1, exitOption3 }),
+				ContextMenu = new ContextMenu(new[] { openItem, exitItem }),
 				Visible = true
 			};
 			_notifyIcon.Click += Open;
