@@ -10,7 +10,7 @@ namespace JalreTix
     public sealed class Debouncer : IDisposable
     {
         private readonly TimeSpan _delay;
-        CancellationTokenSource previousCancellationToken;
+        CancellationTokenSource _pendingCancellation;
         private readonly object _lock = new object();
 
         public Debouncer(TimeSpan? delay)
@@ -28,8 +28,8 @@ namespace JalreTix
             lock (_lock)
             {
                 Cancel();
-                previousCancellationToken = new CancellationTokenSource();
-                token = previousCancellationToken.Token;
+                _pendingCancellation = new CancellationTokenSource();
+                token = _pendingCancellation.Token;
             }
 
             try
@@ -44,11 +44,11 @@ namespace JalreTix
 
         public void Cancel()
         {
-            if (previousCancellationToken != null)
+            if (_pendingCancellation != null)
             {
-                previousCancellationToken.Cancel();
-                previousCancellationToken.Dispose();
-                previousCancellationToken = null;
+                _pendingCancellation.Cancel();
+                _pendingCancellation.Dispose();
+                _pendingCancellation = null;
             }
         }
 
