@@ -24,9 +24,8 @@ namespace JalreTix
 
         public virtual bool TryDequeue(out T item)
         {
-            if (_queue.TryDequeue(out var val))
+            if (_queue.TryDequeue(out item))
             {
-                item = val;
                 return true;
             }
             // On an empty queue the out value is reset to default and false is returned.
