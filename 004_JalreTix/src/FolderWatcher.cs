@@ -74,14 +74,13 @@ namespace JalreTix
 
             try
             {
-                var configs = XElement.Load(path).Elements("Folder").Select(e => new FolderConfig
+                return XElement.Load(path).Elements("Folder").Select(e => new FolderConfig
                 {
                     Name = e.Attribute("Name")?.Value,
                     Path = e.Attribute("Path")?.Value,
                     Recipe = e.Attribute("Recipe")?.Value,
                     RunInAgent = bool.Parse(e.Attribute("RunInAgent")?.Value ?? "true")
                 }).Where(e => Directory.Exists(e.Path) && File.Exists(e.Recipe)).ToArray();
-                return configs;
             }
             catch (Exception) { }
             return new FolderConfig[0];

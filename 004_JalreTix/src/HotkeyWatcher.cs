@@ -79,14 +79,13 @@ namespace JalreTix
 
             try
             {
-                var configs = System.Xml.Linq.XElement.Load(path).Elements("Hotkey").Select(e => new HotkeyConfig
+                return System.Xml.Linq.XElement.Load(path).Elements("Hotkey").Select(e => new HotkeyConfig
                 {
                     Name = e.Attribute("Name")?.Value,
                     Hotkey = e.Attribute("Hotkey")?.Value,
                     Recipe = e.Attribute("Recipe")?.Value,
                     RunInAgent = bool.Parse(e.Attribute("RunInAgent")?.Value ?? "true")
                 }).Where(e => File.Exists(e.Recipe)).ToArray();
-                return configs;
             }
             catch (Exception) { }
             return new HotkeyConfig[0];
