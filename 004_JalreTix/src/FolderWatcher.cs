@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using OurPath = System.IO.Path;
+using IOPath = System.IO.Path;
 
 namespace JalreTix
 {
@@ -18,7 +18,7 @@ namespace JalreTix
         private readonly FileMonitor _configMonitor;
         private FolderWatch[] _folders;
 
-        private string ConfigPath => OurPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera", "folders.xml");
+        private string ConfigPath => IOPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Valbera", "folders.xml");
 
         public FolderWatcher(Scheduler scheduler)
         {
