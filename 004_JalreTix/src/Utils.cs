@@ -82,7 +82,7 @@ namespace JalreTix
 
         public static void StartClient(List<string> paths, string recipePath)
         {
-            var agentPath = Utils.GetClientDirectory();
+            var clientDirectory = Utils.GetClientDirectory();
             // The trailing space separates the recipe argument from the quoted input paths that
             // follow.
             var arguments = $"-run -allowMultipleInstance -recipe=\"{recipePath}\" ";
@@ -92,7 +92,7 @@ namespace JalreTix
                 arguments += string.Join(" ", paths.Select(e => $"\"{e}\"").ToArray());
             }
 
-            Process.Start(Path.Combine(agentPath, "valbera.exe"), arguments);
+            Process.Start(Path.Combine(clientDirectory, "valbera.exe"), arguments);
         }
     }
 }
