@@ -27,9 +27,9 @@ namespace JalreTix
             DisplayToast($"Recipe '{recipeName}' Started", inputPaths);
         }
 
-        public void FinishedToaster(string recipeName, List<CliJobResult> jobResult)
+        public void FinishedToaster(string recipeName, List<CliJobResult> jobResults)
         {
-            var allPaths = jobResult
+            var allPaths = jobResults
                 .SelectMany(e => e.OutputFiles)
                 .ToList();
             var header = $"Recipe '{recipeName}' Finished";
