@@ -167,14 +167,14 @@ namespace Valbera.UI.ViewModels
 
                     // Materialises the distinct query once so Count and FirstOrDefault don't each
                     // enumerate the file list again.
-                    var enumerable = dirs as string[] ?? dirs.ToArray();
+                    var directories = dirs as string[] ?? dirs.ToArray();
                     // Example: files from C:\a and C:\b give two distinct folders and the
                     // "<Directory>" text. Files all from C:\a give C:\a. Files only from the temp
                     // folder give the desktop path.
-                    if (enumerable.Count() > 1)
+                    if (directories.Count() > 1)
                         OutputDirectory = "<Directory>";
                     else
-                        OutputDirectory = enumerable.FirstOrDefault() ?? IntegrationUtils.GetDesktopDirectoryPath();
+                        OutputDirectory = directories.FirstOrDefault() ?? IntegrationUtils.GetDesktopDirectoryPath();
                 }
 
                 // With the list emptied, the user's choice is forgotten, so the next files added
@@ -308,8 +308,8 @@ namespace Valbera.UI.ViewModels
         {
             get
             {
-                var b = InputFiles.Extensions();
-                return b.Length == 1 ? " ." + b[0] + " skills" : " skills";
+                var extensions = InputFiles.Extensions();
+                return extensions.Length == 1 ? " ." + extensions[0] + " skills" : " skills";
             }
         }
 
