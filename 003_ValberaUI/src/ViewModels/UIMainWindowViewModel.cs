@@ -8,6 +8,7 @@ using CroplandWpf.BaseClasses;
 using CroplandWpf.Components;
 using CroplandWpf.MVVM;
 using Valbera.Core;
+using Valbera.Core.PathTemplates;
 using Valbera.Core.Plugins.Manifests.Commands;
 using Valbera.Integration;
 using Valbera.Integration.Meta;
@@ -172,7 +173,7 @@ namespace Valbera.UI.ViewModels
                     // "<Directory>" text. Files all from C:\a give C:\a. Files only from the temp
                     // folder give the desktop path.
                     if (directories.Count() > 1)
-                        OutputDirectory = "<Directory>";
+                        OutputDirectory = PathTemplateParserConstants.OutputDirectoryToken;
                     else
                         OutputDirectory = directories.FirstOrDefault() ?? IntegrationUtils.GetDesktopDirectoryPath();
                 }
