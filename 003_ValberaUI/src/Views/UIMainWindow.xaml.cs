@@ -98,24 +98,24 @@ namespace Valbera.UI.Views
                 // The menu is rebuilt on every right-click, so it always lists the current
                 // alternatives.
                 var contextMenu = new ContextMenu();
-                foreach (CommandMatch skillId in viewModel.DebugAlternativeSkills)
+                foreach (CommandMatch alternativeSkill in viewModel.DebugAlternativeSkills)
                 {
                     // Header is the skill id followed directly by its weight in parentheses, with
                     // no space between them.
-                    var header = skillId.SkillId + "(" + skillId.Weight + ")";
+                    var header = alternativeSkill.SkillId + "(" + alternativeSkill.Weight + ")";
                     // Tag carries the bare id so the click handler does not have to parse the
                     // header.
-                    var debugAlternativeSkillItem = new MenuItem {Header = header, Tag = skillId.SkillId};
+                    var debugAlternativeSkillItem = new MenuItem {Header = header, Tag = alternativeSkill.SkillId};
                     debugAlternativeSkillItem.Click += DebugAlternativeSkillItem_Click;
                     contextMenu.Items.Add(debugAlternativeSkillItem);
                 }
 
                 if (!string.IsNullOrEmpty(viewModel.DebugBlueprintXml))
                 {
-                    var debugBlueprintXml = new MenuItem();
-                    debugBlueprintXml.Header = "Blueprint";
-                    debugBlueprintXml.Click += DebugBlueprintXml_Click;
-                    contextMenu.Items.Add(debugBlueprintXml);
+                    var debugBlueprintXmlItem = new MenuItem();
+                    debugBlueprintXmlItem.Header = "Blueprint";
+                    debugBlueprintXmlItem.Click += DebugBlueprintXml_Click;
+                    contextMenu.Items.Add(debugBlueprintXmlItem);
                 }
                 contextMenu.PlacementTarget = sender as Label;
                 contextMenu.IsOpen = true;
