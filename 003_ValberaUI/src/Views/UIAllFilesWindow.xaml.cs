@@ -69,10 +69,9 @@ namespace Valbera.UI.Views
                 rowIndex = -1;
                 return;
             }
-            DragDropEffects dragdropeffects = DragDropEffects.Move;
             // DoDragDrop blocks until the drop ends, so Drop runs while rowIndex still holds the
             // source row.
-            if (DragDrop.DoDragDrop(DataGridAllFiles, selectedItem, dragdropeffects) != DragDropEffects.None)
+            if (DragDrop.DoDragDrop(DataGridAllFiles, selectedItem, DragDropEffects.Move) != DragDropEffects.None)
             {
                 DataGridAllFiles.SelectedItem = selectedItem;
             }
