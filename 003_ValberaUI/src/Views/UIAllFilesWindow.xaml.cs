@@ -42,12 +42,12 @@ namespace Valbera.UI.Views
                 return;
             }
             // Reorders the collection the grid's ItemsSource is bound to, so the grid follows.
-            var data = ((UIMainWindowViewModel)DataGridAllFiles.DataContext).InputFiles;
+            var inputFiles = ((UIMainWindowViewModel)DataGridAllFiles.DataContext).InputFiles;
             // Remove then insert: moving B (1) onto D (3) in A,B,C,D,E gives A,C,D,B,E. Moving
             // down lands after the target, moving up before it.
-            var temp = data[rowIndex];
-            data.RemoveAt(rowIndex);
-            data.Insert(index, temp);
+            var movedFile = inputFiles[rowIndex];
+            inputFiles.RemoveAt(rowIndex);
+            inputFiles.Insert(index, movedFile);
         }
 
         /// <summary>
