@@ -46,7 +46,7 @@ namespace Valbera.UI.ViewModels
 		/// Runs on a thread-pool thread, so it locks the stopwatch against concurrent state
 		/// changes.
 		/// </summary>
-		private void _TimerHandler(object d)
+		private void _TimerHandler(object state)
 		{
 			lock (_stopwatch)
 			{
