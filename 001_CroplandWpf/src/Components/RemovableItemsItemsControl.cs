@@ -36,7 +36,7 @@ namespace CroplandWpf.Components
                     dragAndDropper.OnItemsControlMouseMove(sender, e, Window.GetWindow(this));
                 }
             };
-            DragEnter += dragAndDropper.OnItemsContorolDragEnter;
+            DragEnter += dragAndDropper.OnItemsControlDragEnter;
             DragLeave += dragAndDropper.OnItemsControlDragLeave;
             Drop += dragAndDropper.OnItemsControlDrop;
         }

@@ -64,7 +64,7 @@ namespace CroplandWpf.Helpers
             CleanUpData();
         }
 
-        public void OnItemsContorolDragEnter(object sender, DragEventArgs e)
+        public void OnItemsControlDragEnter(object sender, DragEventArgs e)
         {
             ItemsControl itemsControl = (ItemsControl)sender;
             if (itemsControl == null)
