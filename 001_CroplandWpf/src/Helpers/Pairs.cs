@@ -29,12 +29,7 @@ namespace CroplandWpf.Helpers
         {
             get
             {
-                var pair = this.FirstOrDefault((p) => p.Container == container);
-                if (pair == null)
-                {
-                    pair = null;
-                }
-                return pair;
+                return this.FirstOrDefault((p) => p.Container == container);
             }
         }
 
@@ -55,17 +50,13 @@ namespace CroplandWpf.Helpers
         {
             // Items are compared by reference, so value-equal but distinct instances, such as
             // separately boxed numbers, do not match.
-            var pair = this.FirstOrDefault((p) => p.DataItem == dataItem);
-
-            return pair;
+            return this.FirstOrDefault((p) => p.DataItem == dataItem);
         }
         public int IndexOf(object dataItem)
         {
             var pair = this.FirstOrDefault((p) => p.DataItem == dataItem);
             // -1 when the item is absent, as with List.IndexOf.
-            int index = pair == null ? -1 : base.IndexOf(pair);
-
-            return index;
+            return pair == null ? -1 : base.IndexOf(pair);
         }
 
         public void Add(object dataItem, FrameworkElement container)
