@@ -34,11 +34,10 @@ namespace CroplandWpf.Components
         private static void PropertyChangedCallback(
             DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            Rating rt = sender as Rating;
+            Rating rating = sender as Rating;
             // Keeps the stars in step when Value changes through a binding, which bypasses the
             // setter; CoerceValueCallback has already clamped the value.
-            int value = (int)e.NewValue;
-            rt.UpdateRating(value);
+            rating.UpdateRating((int)e.NewValue);
         }
 
         public static readonly DependencyProperty ValueProperty =
@@ -110,7 +109,7 @@ namespace CroplandWpf.Components
             Value = value;
 
             // invoke command (used to perform review rating changes)
-            RatedCommand?.Execute((object)value);
+            RatedCommand?.Execute(value);
         }
 
         private bool IsMouseOverAny()
