@@ -107,12 +107,12 @@ namespace CroplandWpf.MVVM
         public bool CanExecute(object parameter)
         {
             if (canExecute == null) return true;
-            var temp = canExecute(parameter);
-            if (canExecuteCache != temp && Equals(canExecuteCacheParameter, parameter))
+            var result = canExecute(parameter);
+            if (canExecuteCache != result && Equals(canExecuteCacheParameter, parameter))
             {
                 System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }
-            canExecuteCache = temp;
+            canExecuteCache = result;
             canExecuteCacheParameter = parameter;
             return canExecuteCache;
         }
