@@ -68,9 +68,9 @@ namespace CroplandWpf.Components
 		}
 		private static object CoerceMinuteSecondValue(DependencyObject o, object value)
 		{
-			var property = o as TimePickerValue;
+			var timePickerValue = o as TimePickerValue;
 
-			if (property != null && value is Int32)
+			if (timePickerValue != null && value is Int32)
 			{
 				var intValue = (Int32)value;
 
@@ -89,9 +89,9 @@ namespace CroplandWpf.Components
 		}
 		private static object CoerceHoursValue(DependencyObject o, object value)
 		{
-			var property = o as TimePickerValue;
+			var timePickerValue = o as TimePickerValue;
 
-			if (property != null && value is Int32)
+			if (timePickerValue != null && value is Int32)
 			{
 				var intValue = (Int32)value;
 
@@ -103,7 +103,7 @@ namespace CroplandWpf.Components
 				{
 					// Hours are capped at 23 for the Long format and at 11 otherwise, so 15 is
 					// stored as 11. Changing DisplayFormat does not re-coerce Hours here.
-					var maxValue = property.DisplayFormat == TimeFormat.Long ? 23 : 11;
+					var maxValue = timePickerValue.DisplayFormat == TimeFormat.Long ? 23 : 11;
 
 					return Math.Min(maxValue, intValue);
 				}
