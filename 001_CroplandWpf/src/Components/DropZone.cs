@@ -44,17 +44,17 @@ namespace CroplandWpf.Components
         /// <summary>
         /// Resets the flag after a drop because no leave event follows it.
         /// </summary>
-        private void Control_Drop(object item, DragEventArgs e)
+        private void Control_Drop(object sender, DragEventArgs e)
         {
             IsDragOver = false;
         }
 
-        private void Control_DragEnter(object item, DragEventArgs e)
+        private void Control_DragEnter(object sender, DragEventArgs e)
         {
             IsDragOver = true;
         }
 
-        private void Control_DragLeave(object item, DragEventArgs e)
+        private void Control_DragLeave(object sender, DragEventArgs e)
         {
             IsDragOver = false;
         }
