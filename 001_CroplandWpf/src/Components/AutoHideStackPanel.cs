@@ -51,8 +51,8 @@ namespace CroplandWpf.Components
                 return;
 
             double renderedWidth = 0;
-            var frameworkParent = Children.OfType<FrameworkElement>();
-            foreach (var element in frameworkParent)
+            var frameworkChildren = Children.OfType<FrameworkElement>();
+            foreach (var element in frameworkChildren)
             {
                 // Made visible and measured first so its desired width is not that of a collapsed element.
                 element.Visibility = Visibility.Visible;
