@@ -171,9 +171,7 @@ namespace CroplandWpf.Helpers
             // fifth visual ancestor, and the cast requires that child to be a Border.
             DependencyObject depObj = VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(textBlock)))));
 
-            Border border = (Border)VisualTreeHelper.GetChild(depObj, 1);
-
-            return border;
+            return (Border)VisualTreeHelper.GetChild(depObj, 1);
         }
 
         private static bool MovedEnoughForDrag(Vector delta)
