@@ -24,7 +24,7 @@ namespace CroplandWpf.Helpers
         private object _draggedData;
         private Point? _initialPosition;
         private Border _borderToDropInto;
-        private Brush _brushDefaultButtonBackground;
+        private Brush _brushDefaultBorderBackground;
 
         public void OnItemsControlMouseLeftButtonDown(object sender, MouseButtonEventArgs e, Window window)
         {
@@ -83,7 +83,7 @@ namespace CroplandWpf.Helpers
             if (_borderToDropInto != null)
             {
                 // The original background is saved so DragLeave can restore it.
-                _brushDefaultButtonBackground = _borderToDropInto.Background;
+                _brushDefaultBorderBackground = _borderToDropInto.Background;
                 _borderToDropInto.Background = GetMoreDarkBrush();
             }
         }
@@ -150,8 +150,8 @@ namespace CroplandWpf.Helpers
         public void OnItemsControlDragLeave(object sender, DragEventArgs e)
         {
             // Restores the background saved in DragEnter.
-            if(_brushDefaultButtonBackground != null && _borderToDropInto != null)
-                _borderToDropInto.Background = _brushDefaultButtonBackground;
+            if(_brushDefaultBorderBackground != null && _borderToDropInto != null)
+                _borderToDropInto.Background = _brushDefaultBorderBackground;
 
             if (_insertionAdorner != null)
             {
