@@ -52,10 +52,10 @@ namespace CroplandWpf.Helpers
         /// Ranges use local time and are inclusive: the end is 23:59:59 of the last day. A type not
         /// listed leaves both outputs at default(DateTime).
         /// </summary>
-        public static void GetInterval(DateIntervalType intervalType, out DateTime dateTime1, out DateTime dateTime2)
+        public static void GetInterval(DateIntervalType intervalType, out DateTime start, out DateTime end)
         {
-            DateTime dt1 = default(DateTime);
-            DateTime dt2 = default(DateTime);
+            start = default(DateTime);
+            end = default(DateTime);
 
             DateTime dtNow = DateTime.Now;
             switch (intervalType)
@@ -63,18 +63,18 @@ namespace CroplandWpf.Helpers
 
                 case DateIntervalType.Today:
 
-                    dt1 = dtNow.Date;
+                    start = dtNow.Date;
 
-                    dt2 = dt1.AddDays(1).AddSeconds(-1);
+                    end = start.AddDays(1).AddSeconds(-1);
 
                     break;
 
 
                 case DateIntervalType.Yesterday:
 
-                    dt1 = dtNow.Date.AddDays(-1).Date;
+                    start = dtNow.Date.AddDays(-1).Date;
 
-                    dt2 = dtNow.Date.AddSeconds(-1);
+                    end = dtNow.Date.AddSeconds(-1);
 
                     break;
 
@@ -84,29 +84,29 @@ namespace CroplandWpf.Helpers
                     // Shifts back by the days since Monday (Sunday counts as 6), so the week runs
                     // Monday to Sunday. Example: Wednesday the 10th (DayOfWeek 3) gives Monday the
                     // 8th 00:00 to Sunday the 14th 23:59:59.
-                    dt1 = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7));
+                    start = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7));
 
-                    dt2 = dt1.AddDays(7).AddSeconds(-1);
+                    end = start.AddDays(7).AddSeconds(-1);
 
                     break;
 
 
                 case DateIntervalType.ThisMonth:
 
-                    dt1 = new DateTime(dtNow.Year, dtNow.Month, 1);
+                    start = new DateTime(dtNow.Year, dtNow.Month, 1);
 
                     // AddMonths handles month length: from 1 February, one month minus a second is
                     // the last day of February at 23:59:59.
-                    dt2 = dt1.AddMonths(1).AddSeconds(-1);
+                    end = start.AddMonths(1).AddSeconds(-1);
 
                     break;
 
 
                 case DateIntervalType.LastMonth:
 
-                    dt1 = new DateTime(dtNow.Year, dtNow.Month, 1).AddMonths(-1);
+                    start = new DateTime(dtNow.Year, dtNow.Month, 1).AddMonths(-1);
 
-                    dt2 = new DateTime(dtNow.Year, dtNow.Month, 1).AddSeconds(-1);
+                    end = new DateTime(dtNow.Year, dtNow.Month, 1).AddSeconds(-1);
 
                     break;
 
@@ -114,9 +114,9 @@ namespace CroplandWpf.Helpers
 
                     // Example: Wednesday the 10th gives 10 - 2 - 7 = Monday the 1st, ending Sunday
                     // the 7th 23:59:59.
-                    dt1 = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7)).AddDays(-7);
+                    start = dtNow.Date.AddDays(-1 * (((int)dtNow.DayOfWeek + 6) % 7)).AddDays(-7);
 
-                    dt2 = dt1.AddDays(7).AddSeconds(-1);
+                    end = start.AddDays(7).AddSeconds(-1);
 
                     break;
 
@@ -125,33 +125,29 @@ namespace CroplandWpf.Helpers
                     // Today is included, so the range spans 8 calendar days. Example: the 10th
                     // gives the 3rd 00:00 to the 10th 23:59:59. The 14 and 30 day cases follow the
                     // same rule.
-                    dt1 = dtNow.Date.AddDays(-7);
+                    start = dtNow.Date.AddDays(-7);
 
-                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+                    end = dtNow.Date.AddDays(1).AddSeconds(-1);
 
                     break;
 
                 case DateIntervalType.Last14Days:
 
-                    dt1 = dtNow.Date.AddDays(-14);
+                    start = dtNow.Date.AddDays(-14);
 
-                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+                    end = dtNow.Date.AddDays(1).AddSeconds(-1);
 
                     break;
 
                 case DateIntervalType.Last30Days:
 
-                    dt1 = dtNow.Date.AddDays(-30);
+                    start = dtNow.Date.AddDays(-30);
 
-                    dt2 = dtNow.Date.AddDays(1).AddSeconds(-1);
+                    end = dtNow.Date.AddDays(1).AddSeconds(-1);
 
                     break;
 
             }
-
-            dateTime1 = dt1;
-
-            dateTime2 = dt2;
         }
 
 
