@@ -10,11 +10,11 @@ namespace CroplandWpf.Helpers
         /// <summary>
         /// Дата/время начала интервала
         /// </summary>
-        public DateTime Date1;
+        public DateTime Start;
         /// <summary>
         /// Дата/время окончания интервала
         /// </summary>
-        public DateTime Date2;
+        public DateTime End;
         /// <summary>
         /// Формат строкового отображения интервала дат
         /// </summary>
@@ -23,25 +23,25 @@ namespace CroplandWpf.Helpers
         /// <summary>
         /// The default format writes the month name in the current culture.
         /// </summary>
-        public DateInterval(DateTime dt1, DateTime dt2, string format = "dd MMMM yyyy")
+        public DateInterval(DateTime start, DateTime end, string format = "dd MMMM yyyy")
         {
-            Date1 = dt1;
-            Date2 = dt2;
+            Start = start;
+            End = end;
             Format = format;
         }
         public string GetFormattedValue(string dateFormat)
         {
             // A null, empty or whitespace format falls back to the culture's default DateTime
             // text.
-            string td1 = string.IsNullOrWhiteSpace(dateFormat) ? Date1.ToString() : Date1.ToString(dateFormat);
-            string td2 = string.IsNullOrWhiteSpace(dateFormat) ? Date2.ToString() : Date2.ToString(dateFormat);
+            string startText = string.IsNullOrWhiteSpace(dateFormat) ? Start.ToString() : Start.ToString(dateFormat);
+            string endText = string.IsNullOrWhiteSpace(dateFormat) ? End.ToString() : End.ToString(dateFormat);
 
-            return String.Format("{0} - {1}", td1, td2);
+            return String.Format("{0} - {1}", startText, endText);
         }
 
         public override string ToString()
         {
-            return String.Format("{0} - {1}", Date1.ToString(Format), Date2.ToString(Format));
+            return String.Format("{0} - {1}", Start.ToString(Format), End.ToString(Format));
         }
     }
 
@@ -185,37 +185,37 @@ namespace CroplandWpf.Helpers
         /// </summary>
         public DateIntervalType Type { get; private set; }
         public string FriendlyName { get; set; }
-        public DateTime Date1 { get; private set; }
-        public DateTime Date2 { get; private set; }
+        public DateTime Start { get; private set; }
+        public DateTime End { get; private set; }
 
         public DateIntervalPreset(DateIntervalType type, string friendlyName = "")
         {
             Type = type;
             FriendlyName = friendlyName;
-            DateTimeHelper.GetInterval(Type, out DateTime d1, out DateTime d2);
+            DateTimeHelper.GetInterval(Type, out DateTime start, out DateTime end);
 
-            Date1 = d1;
-            Date2 = d2;
+            Start = start;
+            End = end;
         }
 
-        public void GetValues(out DateTime dateTime1, out DateTime dateTime2)
+        public void GetValues(out DateTime start, out DateTime end)
         {
-            dateTime1 = Date1;
-            dateTime2 = Date2;
+            start = Start;
+            end = End;
         }
 
         /// <summary>
         /// Exact DateTime comparison, so both ends must match to the tick.
         /// </summary>
-        public bool Equals(DateTime dt1, DateTime dt2)
+        public bool Equals(DateTime start, DateTime end)
         {
-            return dt1.Equals(Date1) && dt2.Equals(Date2);
+            return start.Equals(Start) && end.Equals(End);
         }
 
 
         public override string ToString()
         {
-            return $"{Date1} - {Date2}";
+            return $"{Start} - {End}";
         }
 
     }
