@@ -21,7 +21,7 @@ namespace Valbera.Tests
             // A query over the collection itself, as UIMainWindowViewModel.RemoveInputFiles passes.
             files.RemoveRange(files.Where(e => e != "c"));
             files.AddRange(new[] { "e" });
-            files.ReplaceSingleItem("e", 0);
+            files.MoveItem("e", 0);
 
             Assert.Equal(new[] { "e", "c" }, files);
             Assert.Equal("Reset Reset Reset Move", string.Join(" ", actions));

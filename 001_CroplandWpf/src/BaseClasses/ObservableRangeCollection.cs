@@ -38,7 +38,7 @@ namespace CroplandWpf.BaseClasses
         /// <summary>
         /// Moves item to index, e.g. after a drag and drop within the list.
         /// </summary>
-        public void ReplaceSingleItem(T item, int index)
+        public void MoveItem(T item, int index)
         {
             Move(IndexOf(item), index);
         }

@@ -777,7 +777,7 @@ namespace Valbera.UI.Controllers
             var item = (UIFileItemViewModel)removableItemControlInfo.Item2;
             var itemIndex = removableItemControlInfo.Item3;
             var observableRangeCollection = (ObservableRangeCollection<UIFileItemViewModel>)itemsControl.ItemsSource;
-            observableRangeCollection.ReplaceSingleItem(item, itemIndex);
+            observableRangeCollection.MoveItem(item, itemIndex);
         }
 
         /// <summary>
