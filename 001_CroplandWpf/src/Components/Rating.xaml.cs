@@ -82,7 +82,7 @@ namespace CroplandWpf.Components
         /// </summary>
         private void UpdateRating(int value)
         {
-            // Set the toggle buttons from 1 to currentRating
+            // Set the toggle buttons from 1 to value
             // to mark them as full stars.
             var children = panel.Children;
             for (int i = 0; i < value; i++)
@@ -91,7 +91,7 @@ namespace CroplandWpf.Components
                     tb.IsChecked = true;
             }
 
-            // Set the toggle buttons from currentRating to _max
+            // Set the toggle buttons from value to the last one
             // to mark them as empty stars.
             for (int i = value; i < children.Count; i++)
             {
