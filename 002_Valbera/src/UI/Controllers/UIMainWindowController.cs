@@ -154,7 +154,7 @@ namespace Valbera.UI.Controllers
                 SearchMode = UIMainWindowViewModel.SearchModes.Default,
                 HasInternetConnection = true
             };
-            (ViewModel.InputFiles as ObservableCollection<UIFileItemViewModel>)!.CollectionChanged += new NotifyCollectionChangedEventHandler(async (sender, args) =>
+            ViewModel.InputFiles.CollectionChanged += new NotifyCollectionChangedEventHandler(async (sender, args) =>
             {
                 // Order matters: file-dependent state is refreshed first, then a queued runtime
                 // command may select a skill, and only then are cost and recommendations computed
@@ -165,7 +165,7 @@ namespace Valbera.UI.Controllers
                 await SetRecommendationsAsync();
                 UpdateShowIf();
             });
-            (ViewModel as INotifyPropertyChanged)!.PropertyChanged += new PropertyChangedEventHandler((sender, args) =>
+            ViewModel.PropertyChanged += new PropertyChangedEventHandler((sender, args) =>
             {
                 if (args.PropertyName == nameof(UIMainWindowViewModel.HasInternetConnection) && !ViewModel.HasInternetConnection)
                 {
@@ -864,13 +864,13 @@ namespace Valbera.UI.Controllers
             }
             // The literal "<Directory>" is accepted as an output directory and skips the existence
             // and write checks below.
-            if (!Directory.Exists(ViewModel.OutputDirectory) && !ViewModel.OutputDirectory.Equals("<Directory>", StringComparison.InvariantCultureIgnoreCase))
+            if (!Directory.Exists(ViewModel.OutputDirectory) && !ViewModel.OutputDirectory.Equals(PathTemplateParserConstants.OutputDirectoryToken, StringComparison.InvariantCultureIgnoreCase))
             {
                 AlertHelpers.ShowWarning($"'{ViewModel.OutputDirectory}' is not a valid output directory.");
                 InsightsHelper.TrackEvent("run-failed-invalid-output-directory", TelemetryCategory.Usage, null, null);
                 return;
             }
-            if (!ViewModel.OutputDirectory.Equals("<Directory>", StringComparison.InvariantCultureIgnoreCase) 
+            if (!ViewModel.OutputDirectory.Equals(PathTemplateParserConstants.OutputDirectoryToken, StringComparison.InvariantCultureIgnoreCase) 
                 && !FileUtils.IsDirectoryWritable(ViewModel.OutputDirectory))
             {
                 AlertHelpers.ShowWarning($"You don't have permissions to write to the selected directory '{ViewModel.OutputDirectory}'.");
