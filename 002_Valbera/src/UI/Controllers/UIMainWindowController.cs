@@ -1393,13 +1393,13 @@ namespace Valbera.UI.Controllers
                 return;
 
             var availableVersion = await GetLatestAvailableVersionOnServer(ApplicationUpdater.UriLatestXmlOnServer);
-            var windowsVersion = ApplicationUpdater.GetInstalledVersion();
+            var installedVersion = ApplicationUpdater.GetInstalledVersion();
 
             // The exit prompt appears only when GetMajorPartUpdated reports B and the runtime
             // parameters do not suppress updates.
-            if (ApplicationUpdater.GetMajorPartUpdated(availableVersion.Version, windowsVersion) == EnmMajorPartUpdated.B && !RuntimeParameters.SuppressUpdate)
+            if (ApplicationUpdater.GetMajorPartUpdated(availableVersion.Version, installedVersion) == EnmMajorPartUpdated.B && !RuntimeParameters.SuppressUpdate)
             {
-                if (MessageBoxService.Show(BuildMessgeBoxInformationUpdateMajor()) == MessageBoxButton.Yes)
+                if (MessageBoxService.Show(BuildMessageBoxInformationUpdateMajor()) == MessageBoxButton.Yes)
                 {
                     await DownloadAndStartUpdate(ViewModel, availableVersion);
                 }
@@ -1411,7 +1411,7 @@ namespace Valbera.UI.Controllers
             }
         }
 
-        internal static MessageBoxInfo BuildMessgeBoxInformationUpdateMajor()
+        internal static MessageBoxInfo BuildMessageBoxInformationUpdateMajor()
         {
             return new MessageBoxInfo
             {
@@ -1466,7 +1466,7 @@ namespace Valbera.UI.Controllers
         }
         private async Task OnPasteFiles(object args)
         {
-            var _args = (PasteFilesEventArgs)args;
+            var pasteArgs = (PasteFilesEventArgs)args;
             // Pasting is ignored unless the window is in its idle Populated state.
             if (ViewModel.ViewState != UIMainWindowViewModel.ViewStates.Populated)
             {
@@ -1478,7 +1478,7 @@ namespace Valbera.UI.Controllers
                 var paths = new string[droppedFiles.Count];
                 droppedFiles.CopyTo(paths, 0);
                 await AddFiles(paths, "files-added-from-clipboard");
-                _args.Handled = true;
+                pasteArgs.Handled = true;
             }
             else
             {
@@ -1494,11 +1494,11 @@ namespace Valbera.UI.Controllers
                     var first = imports.First();
                     // Text pasted into a focused text box is left to the text box, and the event
                     // is not marked handled.
-                    if (first.Ext == "txt" && _args.FocusElementIsTextBox)
+                    if (first.Ext == "txt" && pasteArgs.FocusElementIsTextBox)
                     {
                         return;
                     }
-                    _args.Handled = true;
+                    pasteArgs.Handled = true;
                     await first.DoImport();
                 }
             }
@@ -1742,19 +1742,19 @@ namespace Valbera.UI.Controllers
         private async Task OnCheckForUpdates(object obj)
         {
             var availableVersion = await GetLatestAvailableVersionOnServer(ApplicationUpdater.UriLatestXmlOnServer);
-            var windowsVersion = ApplicationUpdater.GetInstalledVersion();
+            var installedVersion = ApplicationUpdater.GetInstalledVersion();
             Version availableVersionRevisionNotTake = new Version(availableVersion.Version.Major,
                                                             availableVersion.Version.Minor,
                                                             availableVersion.Version.Build);
 
-            Version windowsVersionRevisionNotTake = new Version(windowsVersion.Major,
-                                                                windowsVersion.Minor,
-                                                                windowsVersion.Build);
+            Version installedVersionRevisionNotTake = new Version(installedVersion.Major,
+                                                                  installedVersion.Minor,
+                                                                  installedVersion.Build);
 
-            if (availableVersionRevisionNotTake > windowsVersionRevisionNotTake)        //New Version is Available!
+            if (availableVersionRevisionNotTake > installedVersionRevisionNotTake)        //New Version is Available!
             {
                 var alertString = "A new version of Valbera is available" + Environment.NewLine +
-                                    $"Current version: {windowsVersion}" + Environment.NewLine +
+                                    $"Current version: {installedVersion}" + Environment.NewLine +
                                     $"Available version: {availableVersion.Version}" + Environment.NewLine +
                                     "Do you want install this version now?";
 
@@ -1791,8 +1791,8 @@ namespace Valbera.UI.Controllers
 
         private async Task OnDropFiles(object args)
         {
-            var _args = (DropFilesEventArgs)args;
-            var inputFilesToAdd = await ProcessInputPathsBeforeAdd(_args.Files, false);
+            var dropArgs = (DropFilesEventArgs)args;
+            var inputFilesToAdd = await ProcessInputPathsBeforeAdd(dropArgs.Files, false);
             InsightsHelper.TrackEvent("files-added-dropped", TelemetryCategory.Usage, new Dictionary<string, string>() { ["FileTypes"] = string.Join(";", inputFilesToAdd.Select(a => a.FileTypeId)) }, new Dictionary<string, double>() { ["Files"] = inputFilesToAdd.Count() });
             ViewModel.TryAddInputFiles(inputFilesToAdd);
             ViewModel.ViewState = UIMainWindowViewModel.ViewStates.Populated;
@@ -1806,9 +1806,9 @@ namespace Valbera.UI.Controllers
             if (ViewModel.InputFiles.Any())
                 return;
             ViewModel.ViewState = UIMainWindowViewModel.ViewStates.ReadyToAcceptFiles;
-            var _args = (DropFilesEventArgs)args;
-            ViewModel.DroppingFileCount = _args.Files.Length;
-            var inputFilesToAdd = await ProcessInputPathsBeforeAdd(_args.Files, true);
+            var dropArgs = (DropFilesEventArgs)args;
+            ViewModel.DroppingFileCount = dropArgs.Files.Length;
+            var inputFilesToAdd = await ProcessInputPathsBeforeAdd(dropArgs.Files, true);
             ViewModel.DroppingFileExtensions = inputFilesToAdd.Select(e => FileUtils.GetExtension(e.FileName)).Distinct().ToArray();
             // Type ids are distinct and sorted, so the joined key is stable regardless of file
             // order.
@@ -1833,7 +1833,7 @@ namespace Valbera.UI.Controllers
                 {
                     foreach (var kvp in recommendations.Commands)
                     {
-                        foreach (var kvp2 in kvp.Value)
+                        foreach (var commandRecommendation in kvp.Value)
                         {
                             ViewModel.DropRecommendations.Add(new UIRecommendationViewModel
                             {
@@ -1842,12 +1842,12 @@ namespace Valbera.UI.Controllers
                                     // Each recommendation captures its own entry and the files
                                     // from this drop. The files are added only when that
                                     // recommendation is chosen.
-                                    var command = kvp2.Text.ToLower();
+                                    var command = commandRecommendation.Text.ToLower();
                                     InsightsHelper.TrackEvent("files-added-dropzone", TelemetryCategory.Usage, new Dictionary<string, string>() { ["FileTypes"] = joinedFileTypeIds, ["Command"] = command }, new Dictionary<string, double>() { ["Files"] = inputFilesToAdd.Count() });
                                     var dragArgs = (DragEventArgs)e;
                                     ViewModel.ViewState = UIMainWindowViewModel.ViewStates.Populated;
                                     ViewModel.TryAddInputFiles(inputFilesToAdd);
-                                    if (kvp2.IsInterest)
+                                    if (commandRecommendation.IsInterest)
                                     {
                                         ViewModel.OnSelectByCommandInterest.Execute(command);
                                     }
@@ -1857,8 +1857,8 @@ namespace Valbera.UI.Controllers
                                     }
                                     dragArgs.Handled = true;
                                 }),
-                                Command = kvp2.Text.ToLower(),
-                                Text = MetaHelper.LongTitle(kvp2.Text)
+                                Command = commandRecommendation.Text.ToLower(),
+                                Text = MetaHelper.LongTitle(commandRecommendation.Text)
                             });
                         }
                     }
@@ -1910,13 +1910,13 @@ namespace Valbera.UI.Controllers
                     ViewModel.Recommendations = new ObservableCollection<UIRecommendationViewModel>();
                     foreach (var kvp in recommendations.Commands)
                     {
-                        foreach (var kvp2 in kvp.Value)
+                        foreach (var commandRecommendation in kvp.Value)
                         {
                             ViewModel.Recommendations.Add(new UIRecommendationViewModel
                             {
-                                OnSelectSkill = kvp2.IsInterest ? ViewModel.OnSelectByCommandInterest : ViewModel.OnSelectByCommandRecommendation,
-                                Command = kvp2.Text.ToLower(),
-                                Text = MetaHelper.LongTitle(kvp2.Text)
+                                OnSelectSkill = commandRecommendation.IsInterest ? ViewModel.OnSelectByCommandInterest : ViewModel.OnSelectByCommandRecommendation,
+                                Command = commandRecommendation.Text.ToLower(),
+                                Text = MetaHelper.LongTitle(commandRecommendation.Text)
                             });
                         }
                     }
