@@ -1199,8 +1199,7 @@ namespace Valbera.UI.Controllers
 
         private void AbortAll()
         {
-            var jobVms = ViewModel.Jobs;
-            jobVms?.ForEach(job => job.CancellationTokenSource.Cancel());
+            ViewModel.Jobs?.ForEach(job => job.CancellationTokenSource.Cancel());
         }
 
         private async Task UpdatePreviewAsync()
@@ -1778,8 +1777,7 @@ namespace Valbera.UI.Controllers
             }
             else
             {
-                var alertString = "You have the latest version of Valbera.";
-                AlertHelpers.ShowInfo(alertString);
+                AlertHelpers.ShowInfo("You have the latest version of Valbera.");
             }
         }
 
@@ -2251,8 +2249,7 @@ namespace Valbera.UI.Controllers
                 }
                 else if (searchResult.ResultKind == SearchResultKind.KeyDown)
                 {
-                    var searchResultItem = _searchResults.FirstOrDefault();
-                    command = searchResultItem?.DisplayString ?? "";
+                    command = _searchResults.FirstOrDefault()?.DisplayString ?? "";
                 }
 
                 _blueprint = await _pluginManager.GetBlueprintAsync(Recipe.FromCommand(command), fileTypeIds, "en", RuntimeParameters.ForceCloud, true);
