@@ -56,9 +56,8 @@ namespace Valbera.UI.Controllers
         /// </summary>
         private void _UpdateList()
         {
-            var configs = _manager.Configs;
             ViewModel.List = new System.Collections.ObjectModel.ObservableCollection<string>(
-                configs.Select(e => e.Name + " (" + e.Hotkey + ")")
+                _manager.Configs.Select(e => e.Name + " (" + e.Hotkey + ")")
             );
         }
     }

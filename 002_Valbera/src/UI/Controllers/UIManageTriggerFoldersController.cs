@@ -57,9 +57,8 @@ namespace Valbera.UI.Controllers
         /// </summary>
         private void _UpdateList()
         {
-            var configs = _manager.Configs;
             ViewModel.List = new System.Collections.ObjectModel.ObservableCollection<string>(
-                configs.Select(e => e.Path)
+                _manager.Configs.Select(e => e.Path)
             );
         }
     }

@@ -65,7 +65,7 @@ namespace Valbera.UI.Controllers
             try
             {
                 var progress = new Progress<double>();
-                progress.ProgressChanged += (sender, value) => { ViewModel.Progress = Convert.ToDouble(value); };
+                progress.ProgressChanged += (sender, value) => { ViewModel.Progress = value; };
                 var reports = await UrlInputHandler.Handle(ViewModel.Url, progress, _cancellationTokenSource.Token);
 
                 ViewModel.Downloading = false;

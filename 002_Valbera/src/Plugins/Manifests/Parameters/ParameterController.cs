@@ -87,8 +87,7 @@ namespace Valbera.Plugins.Manifests.Parameters
 		/// </summary>
 		protected virtual void OnValueChanged(object value)
 		{
-			var args = new ValueChangedEventArgs(Parameter.Id, value);
-			ValueChanged?.Invoke(this, args);
+			ValueChanged?.Invoke(this, new ValueChangedEventArgs(Parameter.Id, value));
 		}
 	}
 

@@ -70,7 +70,7 @@ namespace Valbera.Plugins.Manifests.Previews
         {
             get
             {
-                return (UIPreviewViewModel) Model;
+                return Model;
             }
         }
 
