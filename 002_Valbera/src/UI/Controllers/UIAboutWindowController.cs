@@ -10,7 +10,7 @@ using Valbera.Properties;
 using Valbera.UI.Views;
 using Valbera.UI.ViewModels;
 using Valbera.Core;
-using _FSCoreProperties = Valbera.Core.Properties.Resources;
+using CoreResources = Valbera.Core.Properties.Resources;
 using Valbera.Utils;
 using Valbera.Analytics;
 
@@ -33,12 +33,12 @@ namespace Valbera.UI.Controllers
 
 
 
-        private UIMainWindowController _uIMainWindowController;
+        private UIMainWindowController _mainWindowController;
 
 
-        public UIAboutWindowController(UIMainWindowController uIMainWindowController)
+        public UIAboutWindowController(UIMainWindowController mainWindowController)
         {
-            _uIMainWindowController = uIMainWindowController;
+            _mainWindowController = mainWindowController;
 
 
             ViewModel = new UIAboutWindowViewModel()
@@ -50,7 +50,7 @@ namespace Valbera.UI.Controllers
                 })),
                 OnShowSelectPlanAndRegister = new AsyncDelegateCommand(OnShowSelectPlanAndRegister),
                 OnTellAFriend = new DelegateCommand(OnTellAFriend),
-                CompanyName = _FSCoreProperties.CompanyName,
+                CompanyName = CoreResources.CompanyName,
                 Version = CoreUtils.GetApplicationVersion().ToString(),
                 ClientKey = CoreUtils.ClientKey.Value,
                 ViewState = UIAboutWindowViewModel.ViewStates.Default,
@@ -173,7 +173,7 @@ namespace Valbera.UI.Controllers
             // The About window closes before the plan flow starts, so the two windows are never
             // open together.
             View.Close();
-            await _uIMainWindowController.ShowSelectPlanAndRegisterAsync();
+            await _mainWindowController.ShowSelectPlanAndRegisterAsync();
         }
 
 
