@@ -289,29 +289,27 @@ namespace Valbera
             {
                 AlertHelpers.ShowError("You have reached your maximal monthly cloud requests for this activation.");
             }
-            else if (ex is CorruptedFileException ex_corruptedFileException)
+            else if (ex is CorruptedFileException corruptedFileException)
             {
                 // Text supplied by the exception takes precedence; otherwise the message names the
                 // file when one is known.
-                string errorText = ex_corruptedFileException.ErrorText ?? "Couldn't read " + (ex_corruptedFileException.File?.FullName ?? "file") + ". The file might be damaged or in the wrong format.";
-                AlertHelpers.ShowWarning(errorText);
+                AlertHelpers.ShowWarning(corruptedFileException.ErrorText ?? "Couldn't read " + (corruptedFileException.File?.FullName ?? "file") + ". The file might be damaged or in the wrong format.");
             }
-            else if (ex is DiscFullException ex_discFullException)
+            else if (ex is DiscFullException discFullException)
             {
-                AlertHelpers.ShowWarning(ex_discFullException.ErrorText ?? "Unable to run skill because there's not enough disk space.");
+                AlertHelpers.ShowWarning(discFullException.ErrorText ?? "Unable to run skill because there's not enough disk space.");
             }
-            else if (ex is Integration.Exceptions.OutOfMemoryException ex_outOfMemoryException)
+            else if (ex is Integration.Exceptions.OutOfMemoryException outOfMemoryException)
             {
-                AlertHelpers.ShowWarning(ex_outOfMemoryException.ErrorText ?? "Unable to run skill because there's not enough available memory.");
+                AlertHelpers.ShowWarning(outOfMemoryException.ErrorText ?? "Unable to run skill because there's not enough available memory.");
             }
-            else if (ex is NoPermissionException ex_noPermissionException)
+            else if (ex is NoPermissionException noPermissionException)
             {
-                string errorText = ex_noPermissionException.ErrorText ?? "Couldn't read " + (ex_noPermissionException.File?.FullName ?? "file") + " as permission was denied.";
-                AlertHelpers.ShowWarning(errorText);
+                AlertHelpers.ShowWarning(noPermissionException.ErrorText ?? "Couldn't read " + (noPermissionException.File?.FullName ?? "file") + " as permission was denied.");
             }
-            else if (ex is IO.FileNotFoundException ex_fileNotFoundException)
+            else if (ex is IO.FileNotFoundException fileNotFoundException)
             {
-                AlertHelpers.ShowWarning("Can't find the path " + ex_fileNotFoundException.FileName + "." + Environment.NewLine + Environment.NewLine + "File might have been moved or renamed.");
+                AlertHelpers.ShowWarning("Can't find the path " + fileNotFoundException.FileName + "." + Environment.NewLine + Environment.NewLine + "File might have been moved or renamed.");
             }
             else
             {
@@ -335,9 +333,9 @@ namespace Valbera
                             var matchingFileTypeIds = await GetMatchingFileTypeIds(fileInput);
                             eventBuilder.SetProperty("MatchingFileTypeIds", matchingFileTypeIds);
                         }
-                        catch (Exception e3)
+                        catch (Exception detectorException)
                         {
-                            ExceptionlessClient.Default.CreateLog("Failed to run FileTypeDetector. '" + e3.Message + "'.", Exceptionless.Logging.LogLevel.Warn);
+                            ExceptionlessClient.Default.CreateLog("Failed to run FileTypeDetector. '" + detectorException.Message + "'.", Exceptionless.Logging.LogLevel.Warn);
                         }
 
                         // Awaiting the content path happens before the lock, since await cannot be
