@@ -121,9 +121,9 @@ namespace Valbera {
                     RegistryKey _browserKey = Registry.ClassesRoot.OpenSubKey(@"HTTP\shell\open\command", false)
                                               ?? Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\Shell\Associations\UrlAssociations\http", false);
                     if(_browserKey != null) {
-                        string _e = _CleanBrowserPath(_browserKey.GetValue(null) as string);
+                        string _browserPath = _CleanBrowserPath(_browserKey.GetValue(null) as string);
                         _browserKey.Close();
-                        return _e;
+                        return _browserPath;
                     }
                     return null;
                 }
@@ -135,9 +135,9 @@ namespace Valbera {
                     string _path = @"$BROWSER$\shell\open\command".Replace("$BROWSER$", _progId);
                     RegistryKey _actualClass = Registry.ClassesRoot.OpenSubKey(_path, false);
                     if(_actualClass != null) {
-                        string _e = _CleanBrowserPath(_actualClass.GetValue(null) as string);
+                        string _browserPath = _CleanBrowserPath(_actualClass.GetValue(null) as string);
                         _actualClass.Close();
-                        return _e;
+                        return _browserPath;
                     }
                     return null;
                 }
@@ -173,23 +173,20 @@ namespace Valbera {
             }
         }
 
-        private static string _CleanBrowserPath(string p) {
-            string[] url = p.Split('"');
+        private static string _CleanBrowserPath(string command) {
+            string[] parts = command.Split('"');
             // The registry command value is expected to start with a quoted executable path, e.g.
             // "\"C:\\b\\b.exe\" -- \"%1\"" splits so that index 1 is C:\b\b.exe. A value with no
-            // quotes makes url[1] throw; the only callers sit inside the try in
+            // quotes makes parts[1] throw; the only callers sit inside the try in
             // _GetDefaultBrowserPath, which then returns null.
-            string clean = url[1];
-            return clean;
+            return parts[1];
         }
 
         public static bool IsWindowsStore { get; } = StoreHelper.IsWindowsStore;
 
 
         public static FileInfo GetWhatsNewFileInfo() {
-            var fileInfo = CoreUtils.ResolveInRoot("WhatsNew.html");
-
-            return fileInfo;
+            return CoreUtils.ResolveInRoot("WhatsNew.html");
         }
 
         public static void ShowWhatsNew() {
@@ -279,8 +276,8 @@ namespace Valbera {
             }
         }
 
-        public static string[] GetStartupArguments(System.Windows.StartupEventArgs _inpEventsArgs) {
-            return StoreHelper.IsWindowsStore ? StoreHelper.GetStartupArguments(_inpEventsArgs.Args) : _inpEventsArgs.Args;
+        public static string[] GetStartupArguments(System.Windows.StartupEventArgs startupEventArgs) {
+            return StoreHelper.IsWindowsStore ? StoreHelper.GetStartupArguments(startupEventArgs.Args) : startupEventArgs.Args;
         }
 
 
