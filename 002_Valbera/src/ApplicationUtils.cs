@@ -207,41 +207,41 @@ namespace Valbera {
                 if(IsWindowsStore) {
                     eventLog.WriteEntry("Before dir create");
 
-                    string pp = AppContext.BaseDirectory;
-                    string _baseDirectory = pp ?? "".ToString();
+                    string appBaseDirectory = AppContext.BaseDirectory;
+                    string _baseDirectory = appBaseDirectory ?? "";
 
-                    string fileaddress = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Valbera_AB";
-                    string srmSource = pp + "srm.exe";
-                    string srmTarget = fileaddress + "\\srm.exe";
+                    string targetDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Valbera_AB";
+                    string srmSource = appBaseDirectory + "srm.exe";
+                    string srmTarget = targetDirectory + "\\srm.exe";
                     // AppContext.BaseDirectory normally ends with a separator, so these paths may
                     // contain a doubled backslash, which Windows accepts.
-                    string dllSource = pp + "\\lib\\Valbera.ShellStore.dll";
-                    string dllTarget = fileaddress + "\\Valbera.ShellStore.dll";
-                    string sharpShellSource = pp + "\\lib\\SharpShell.dll";
-                    string sharpShellTarget = fileaddress + "\\SharpShell.dll";
-                    string appDataFileAndStr = fileaddress + "\\PathValbera.txt";
+                    string dllSource = appBaseDirectory + "\\lib\\Valbera.ShellStore.dll";
+                    string dllTarget = targetDirectory + "\\Valbera.ShellStore.dll";
+                    string sharpShellSource = appBaseDirectory + "\\lib\\SharpShell.dll";
+                    string sharpShellTarget = targetDirectory + "\\SharpShell.dll";
+                    string installPathFile = targetDirectory + "\\PathValbera.txt";
 
-                    ProcessStartInfo directoryInfo = new ProcessStartInfo() {
+                    ProcessStartInfo dirStartInfo = new ProcessStartInfo() {
                         UseShellExecute = false,
                         RedirectStandardOutput = true,
                         FileName = "cmd.exe",
-                        Arguments = @"/c dir """ + fileaddress + @"""",
+                        Arguments = @"/c dir """ + targetDirectory + @"""",
                         Verb = "runas"
                     };
                     Process _processControl = new Process();
 
-                    _processControl.StartInfo = directoryInfo;
+                    _processControl.StartInfo = dirStartInfo;
                     _processControl.Start();
                     // Standard output is read to the end before WaitForExit, so a full output pipe
                     // cannot hold up the dir process while this thread waits on it.
-                    string processString = _processControl.StandardOutput.ReadToEnd();
+                    string dirOutput = _processControl.StandardOutput.ReadToEnd();
                     _processControl.WaitForExit();
                     _processControl.Dispose();
-                    eventLog.WriteEntry(processString);
+                    eventLog.WriteEntry(dirOutput);
                     // Registration is skipped only when both srm.exe and the shell DLL show up in
                     // the listing of the target folder; if either is missing, all three files are
                     // copied again and the DLL is registered again.
-                    if(processString.Contains("srm.exe") && processString.Contains("Valbera.ShellStore.dll")) {
+                    if(dirOutput.Contains("srm.exe") && dirOutput.Contains("Valbera.ShellStore.dll")) {
                         eventLog.WriteEntry("Shell registered was before. No need registering.");
                     }
                     else {
@@ -255,7 +255,7 @@ namespace Valbera {
                                                @"echo f | xcopy /Y  """ + dllSource + @""" """ + dllTarget + @""" & " +
                                                @"echo f | xcopy /Y """ + sharpShellSource + @""" """ + sharpShellTarget + @""" & " +
                                                @"""" + srmTarget + @""" install """ + dllTarget + @""" -codebase & " +
-                                               @"echo " + _baseDirectory + @" > """ + appDataFileAndStr + @""" ";
+                                               @"echo " + _baseDirectory + @" > """ + installPathFile + @""" ";
                         eventLog.WriteEntry(_registerArgs);
 
                         Process.Start(new ProcessStartInfo() {
