@@ -179,19 +179,19 @@ namespace Valbera.UI
 
         #region ShowBlueprintNotMatching
 
-        public static void ShowBlueprintNotMatching(string command, List<UIFileItemViewModel> fileNames)
+        public static void ShowBlueprintNotMatching(string command, List<UIFileItemViewModel> fileItems)
         {
-            // fileNames must hold at least one item or indexing it throws. With 1 file only its
+            // fileItems must hold at least one item or indexing it throws. With 1 file only its
             // name is shown, with 2 it adds " and 1 other file", with 5 " and 4 other files".
-            int moreCountNumber = fileNames.Count;
-            string singleMessage = $"There's no skill for '{fileNames[0].ExtendedFileInfo.FullName}'" +
-                                   $"{(moreCountNumber > 1 ? $" and {moreCountNumber - 1} other file{(moreCountNumber > 2 ? "s" : "")}" : "")}" +
+            int fileCount = fileItems.Count;
+            string message = $"There's no skill for '{fileItems[0].ExtendedFileInfo.FullName}'" +
+                                   $"{(fileCount > 1 ? $" and {fileCount - 1} other file{(fileCount > 2 ? "s" : "")}" : "")}" +
                                    $" that supports '{command}'.";
 
             MessageBoxService.Show(new MessageBoxInfo
             {
                 Title = Core.Properties.Resources.ApplicationName,
-                Content = singleMessage,
+                Content = message,
                 IconBrushKey = MessageBoxIconBrushDefaultKeys.Information,
             });
         }
@@ -354,7 +354,7 @@ namespace Valbera.UI
         public static void ShowCreateCommandLineScript(string script)
         {
             MessageBoxFooterButton learnMore = new MessageBoxFooterButton("Learn More", _ => ApplicationUtils.OpenWebpage(Resources.CommandLineToolsUrl), null, false);
-            MessageBoxFooterButton commandLine = new MessageBoxFooterButton("Copy to Clipboard", _ => Clipboard.SetText(script), null, false);
+            MessageBoxFooterButton copyToClipboard = new MessageBoxFooterButton("Copy to Clipboard", _ => Clipboard.SetText(script), null, false);
             UICreateCommandLineScriptViewModel viewModel = new UICreateCommandLineScriptViewModel(script);
             MessageBoxService.Show(new MessageBoxInfo
             {
@@ -363,7 +363,7 @@ namespace Valbera.UI
                 IconBrushKey = MessageBoxIconBrushDefaultKeys.None,
                 ContentTemplateKey = "templateMessageBoxContent_CreateCommandLineScript",
                 AdditionalContentTemplateKey = null,
-                FooterButtons = MessageBoxFooterButtonsCollection.New(learnMore, commandLine),
+                FooterButtons = MessageBoxFooterButtonsCollection.New(learnMore, copyToClipboard),
                 Buttons = MessageBoxButtons.OK
             });
         }
