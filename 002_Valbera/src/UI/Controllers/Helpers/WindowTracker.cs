@@ -75,8 +75,7 @@ namespace Valbera.UI.Controllers.Helpers
 				_isInPositionOrSizeSaving = true;
 				// Runs on a separate thread so the wait below never blocks the GUI thread while
 				// the user drags.
-				var t = new System.Threading.Thread(ThreadSaveWindowSizeAndPosition);
-				t.Start();
+				new System.Threading.Thread(ThreadSaveWindowSizeAndPosition).Start();
 			}
 		}
 
@@ -91,24 +90,24 @@ namespace Valbera.UI.Controllers.Helpers
 		/// </summary>
 		public void SetWindowSizeAndPosition(Window window)
 		{
-			// Screen.FromPoint returns the nearest screen when the point lies on none, so scr is
+			// Screen.FromPoint returns the nearest screen when the point lies on none, so screen is
 			// never null.
-			var scr = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(Convert.ToInt32(Core.Properties.Settings.Default.MainWindowLeft),
+			var screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(Convert.ToInt32(Core.Properties.Settings.Default.MainWindowLeft),
 				Convert.ToInt32(Core.Properties.Settings.Default.MainWindowTop)));
-			var dXPopupWindowLeftTopMargin = 22.0;
-			var dXMonitorPrimaryScreenBoundsX = scr.Bounds.X;
-			var dXMonitorPrimaryScreenBoundsY = scr.Bounds.Y;
-			var dXMonitorPrimaryScreenBoundsWidth = scr.Bounds.Width;
-			var DXMonitorPrimaryScreenBoundsHeight = scr.Bounds.Height;
+			var edgeMargin = 22.0;
+			var screenBoundsX = screen.Bounds.X;
+			var screenBoundsY = screen.Bounds.Y;
+			var screenBoundsWidth = screen.Bounds.Width;
+			var screenBoundsHeight = screen.Bounds.Height;
 			var isSavedPositionVisible = false;
 
 			// The 22-unit margin lets the window hang slightly past each edge. For example, on a
 			// screen at X 0 with width 1920, Left -20 and Width 1940 still pass, since -20 + 22 >=
 			// 0 and -20 + 1940 - 22 <= 1920.
-			if (Core.Properties.Settings.Default.MainWindowLeft + dXPopupWindowLeftTopMargin >= dXMonitorPrimaryScreenBoundsX &&
-			    Core.Properties.Settings.Default.MainWindowTop + dXPopupWindowLeftTopMargin >= dXMonitorPrimaryScreenBoundsY &&
-			    Core.Properties.Settings.Default.MainWindowLeft + Core.Properties.Settings.Default.MainWindowWidth - dXPopupWindowLeftTopMargin <= dXMonitorPrimaryScreenBoundsX + dXMonitorPrimaryScreenBoundsWidth &&
-			    Core.Properties.Settings.Default.MainWindowTop + Core.Properties.Settings.Default.MainWindowHeight - dXPopupWindowLeftTopMargin <= dXMonitorPrimaryScreenBoundsY + DXMonitorPrimaryScreenBoundsHeight)
+			if (Core.Properties.Settings.Default.MainWindowLeft + edgeMargin >= screenBoundsX &&
+			    Core.Properties.Settings.Default.MainWindowTop + edgeMargin >= screenBoundsY &&
+			    Core.Properties.Settings.Default.MainWindowLeft + Core.Properties.Settings.Default.MainWindowWidth - edgeMargin <= screenBoundsX + screenBoundsWidth &&
+			    Core.Properties.Settings.Default.MainWindowTop + Core.Properties.Settings.Default.MainWindowHeight - edgeMargin <= screenBoundsY + screenBoundsHeight)
 			{
 				isSavedPositionVisible = true;
 			}
