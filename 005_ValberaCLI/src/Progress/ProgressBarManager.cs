@@ -35,7 +35,7 @@ namespace Valbera.CLI.Progress
 
         bool _disposed;
         private readonly int _originalWindowTop;
-        private readonly int _originalWindowHeight;
+        private readonly int _originalWindowBottom;
         private readonly int _originalCursorTop;
         private int? _lastLine;
         private readonly bool _clearOnDispose;
@@ -57,7 +57,7 @@ namespace Valbera.CLI.Progress
                 _originalCursorTop = Console.CursorTop;
                 _originalWindowTop = Console.WindowTop;
                 // Stored as an absolute row: the last visible buffer line at construction time.
-                _originalWindowHeight = Console.WindowHeight + _originalWindowTop;
+                _originalWindowBottom = Console.WindowHeight + _originalWindowTop;
 
                 timer = new Timer(TimerHandler);
 
@@ -74,13 +74,12 @@ namespace Valbera.CLI.Progress
         private void ResetToBottom(ref int cursorTop)
         {
             var eraser = new string(' ', Console.WindowWidth); // clear to end
-            var windowHeight = _originalWindowHeight;
-            if (cursorTop >= windowHeight - 1)
+            if (cursorTop >= _originalWindowBottom - 1)
                 return;
             do
             {
                 Console.Write(eraser);
-            } while (++cursorTop < windowHeight - 1);
+            } while (++cursorTop < _originalWindowBottom - 1);
         }
 
         private void WriteLine(Line line)
