@@ -381,25 +381,25 @@ namespace Valbera.CLI.Progress
                     }
                 }
 
-                int colWidth = 0;
-                int colWidth2 = 0;
+                int inputWidth = 0;
+                int outputWidth = 0;
 
                 // The width left after the bar goes to the input column, or is split in half when
                 // there is an output column.
-                var tempWidth = Console.WindowWidth - barSegmentsLength - 1;
+                var freeWidth = Console.WindowWidth - barSegmentsLength - 1;
                 if (_output == null)
                 {
-                    colWidth = tempWidth;
+                    inputWidth = freeWidth;
                 }
                 else
                 {
-                    colWidth = colWidth2 = (tempWidth - 1) / 2;
+                    inputWidth = outputWidth = (freeWidth - 1) / 2;
                 }
 
-                var rows = JoinColumns(columns, Column(_input, color: _finished ? FinishedColor : InProgressColor, colWidth: colWidth));
+                var rows = JoinColumns(columns, Column(_input, color: _finished ? FinishedColor : InProgressColor, colWidth: inputWidth));
                 if (_output != null)
                 {
-                    rows = JoinColumns(rows, Column(_output, color: _outputState == OutputState.Success ? SuccessColor : (_outputState == OutputState.Failed ? FailedColor : TextColor), colWidth: colWidth2));
+                    rows = JoinColumns(rows, Column(_output, color: _outputState == OutputState.Success ? SuccessColor : (_outputState == OutputState.Failed ? FailedColor : TextColor), colWidth: outputWidth));
                 }
 
                 return rows.Select(e => new Line(e)).ToArray();
