@@ -327,7 +327,7 @@ namespace Valbera.CLI.Progress
                 else
                 {
                     // Example: 45% of 20 cells gives 9 filled and 11 empty characters.
-                    var fill = (int)((_currentProgress / (double?)100) * barSize);
+                    var fill = (int)((_currentProgress / 100.0) * barSize);
 
                     barStr = new string('█', fill) +
                              new string('░', barSize - fill);
