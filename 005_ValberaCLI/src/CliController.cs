@@ -204,9 +204,8 @@ namespace Valbera.CLI
             {
                 var fileCount = filesNotMatchedByBlueprint.Count();
                 InsightsHelper.TrackEvent("run-failed-files-not-matched-by-blueprint");
-                var skillVerbLower = commandMatch?.Match;
                 var filePathOfFirstNonMatchingFile = await filesNotMatchedByBlueprint.First().GetContentPathAsync();
-                Logger.Error($"Can't find a matching '{skillVerbLower}' skill for '{filePathOfFirstNonMatchingFile}'" +
+                Logger.Error($"Can't find a matching '{commandMatch?.Match}' skill for '{filePathOfFirstNonMatchingFile}'" +
                              (fileCount > 1 ? $" and {fileCount - 1} other file{(fileCount > 2 ? "s" : "")}." : ""));
                 return ExitCode.Failed;
             }
