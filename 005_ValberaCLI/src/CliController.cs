@@ -391,14 +391,13 @@ namespace Valbera.CLI
             var outputPathTemplate = skill.CustomPathTemplate() ?? _arguments.Recipe.OutputPathTemplate;
 
             var pathTemplateParser = new PathTemplateParser();
-            var runModel = new RunModel
+            return new RunModel
             {
                 CommandText = command,
                 OutputDirectory = _arguments.Recipe.OutputDirectory,
                 OutputFileNameConflictStrategy = _arguments.Recipe.OutputFileNameConflictStrategy,
                 PathTemplate = pathTemplateParser.Parse(outputPathTemplate)
             };
-            return runModel;
         }
 
         private async Task<FileInput[]> GetFileInputs()
