@@ -466,12 +466,12 @@ namespace Valbera.CLI
                 }).ToList());
         }
 
-        internal static Task<List<FileTypeDetector.FileTypeMatch>> MatchFileTypesWithRetry(FileInfo fileInfo, List<FileType> fileTypesForExtension)
+        internal static Task<List<FileTypeDetector.FileTypeMatch>> MatchFileTypesWithRetry(FileInfo fileInfo, List<FileType> fileTypes)
         {
             return Policy
                 .Handle<IOException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(2))
-                .ExecuteAsync(async () => await FileTypeDetector.MatchFileTypes(fileInfo, fileTypesForExtension));
+                .ExecuteAsync(async () => await FileTypeDetector.MatchFileTypes(fileInfo, fileTypes));
         }
 
         /// <summary>
