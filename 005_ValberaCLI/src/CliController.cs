@@ -148,7 +148,7 @@ namespace Valbera.CLI
                 sequenceSkill.SequenceSteps.Zip(_arguments.Recipe.Sequence, (sequenceStep, recipeStep) => (sequenceStep, recipeStep))
                     .ForEach(e =>
                     {
-                        e.Item1.ParameterDefaults.AddOrUpdate(e.Item2.Parameters);
+                        e.sequenceStep.ParameterDefaults.AddOrUpdate(e.recipeStep.Parameters);
                     });
             else
                 Logger.Debug(manifest.FullId);
