@@ -425,13 +425,13 @@ namespace Valbera.CLI
 
                     return new DirectoryInfo(directory)
                         .EnumerateFiles(filter, _arguments.InputRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
-                        .Select(e => (e, e.DirectoryName?.Substring(root.Length).TrimStart('/', '\\')));
+                        .Select(e => (file: e, folder: e.DirectoryName?.Substring(root.Length).TrimStart('/', '\\')));
                 })
-                .GroupBy(e => e.Item1.FullName)
+                .GroupBy(e => e.file.FullName)
                 .Select(e => e.First())
                 .Select(async tuple =>
                 {
-                    var filePath = tuple.Item1.FullName;
+                    var filePath = tuple.file.FullName;
                     if (Path.HasExtension(filePath))
                     {
                         var extension = filePath.GetExtension();
@@ -440,12 +440,12 @@ namespace Valbera.CLI
                         // share the extension. Otherwise the extension itself is used as the type
                         // id, even when no known type has that extension.
                         if (fileTypesForExtension.Count() < 2)
-                            return await Task.FromResult(new FileInput(filePath, extension, tuple.Item2));
+                            return await Task.FromResult(new FileInput(filePath, extension, tuple.folder));
                         var matches = await MatchFileTypesWithRetry(new FileInfo(filePath), fileTypesForExtension);
                         // First() throws if detection returns no match for an ambiguous extension,
                         // which fails the whole input gathering.
                         var bestMatch = matches.OrderByDescending(res => res.Match.Score).First();
-                        return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.Item2));
+                        return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.folder));
                     }
                     else
                     {
@@ -456,11 +456,11 @@ namespace Valbera.CLI
                         if (matches.Count() == 1)
                         {
                             var bestMatch = matches.First();
-                            return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.Item2));
+                            return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.folder));
                         }
                         else
                         {
-                            return await Task.FromResult(new FileInput(filePath, string.Empty, tuple.Item2));
+                            return await Task.FromResult(new FileInput(filePath, string.Empty, tuple.folder));
                         }
                     }
                 }).ToList());
