@@ -440,12 +440,12 @@ namespace Valbera.CLI
                         // share the extension. Otherwise the extension itself is used as the type
                         // id, even when no known type has that extension.
                         if (fileTypesForExtension.Count() < 2)
-                            return await Task.FromResult(new FileInput(filePath, extension, tuple.folder));
+                            return new FileInput(filePath, extension, tuple.folder);
                         var matches = await MatchFileTypesWithRetry(new FileInfo(filePath), fileTypesForExtension);
                         // First() throws if detection returns no match for an ambiguous extension,
                         // which fails the whole input gathering.
                         var bestMatch = matches.OrderByDescending(res => res.Match.Score).First();
-                        return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.folder));
+                        return new FileInput(filePath, bestMatch.FileType.Id, tuple.folder);
                     }
                     else
                     {
@@ -456,11 +456,11 @@ namespace Valbera.CLI
                         if (matches.Count() == 1)
                         {
                             var bestMatch = matches.First();
-                            return await Task.FromResult(new FileInput(filePath, bestMatch.FileType.Id, tuple.folder));
+                            return new FileInput(filePath, bestMatch.FileType.Id, tuple.folder);
                         }
                         else
                         {
-                            return await Task.FromResult(new FileInput(filePath, string.Empty, tuple.folder));
+                            return new FileInput(filePath, string.Empty, tuple.folder);
                         }
                     }
                 }).ToList());

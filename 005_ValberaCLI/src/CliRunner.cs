@@ -111,7 +111,7 @@ namespace Valbera.CLI
         {
             AlertHelpers.ShowException(ex, _arguments);
             // No replacement result is offered, so the caller gets null.
-            return await Task.FromResult<string>(null);
+            return null;
         }
     }
 }
