@@ -66,7 +66,7 @@ namespace Valbera.UI
             // visibility until a width changes.
             if (e.Property== ReferenceWidthProperty || e.Property == ItemsControlWidthProperty)
             {
-                EnsureButtonAllFilesVislibility();
+                EnsureButtonAllFilesVisibility();
             }
         }
 
@@ -84,7 +84,7 @@ namespace Valbera.UI
             _removableItemsItemsControl.Visibility = Visibility.Visible;
             _buttonShowAllFiles.Visibility = Visibility.Collapsed;
         }
-        public void EnsureButtonAllFilesVislibility()
+        public void EnsureButtonAllFilesVisibility()
         {
             // Strict comparison: with FullWidth 520, ActualWidth 500 and Allowance 30, 520 > 530
             // is false and the list stays visible. Equal widths also keep the list.

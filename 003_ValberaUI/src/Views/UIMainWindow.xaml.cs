@@ -178,8 +178,8 @@ namespace Valbera.UI.Views
 
         public void RecalcButtonAllFilesVisibility()
         {
-            _fileItemsViewSelectorParameters.EnsureButtonAllFilesVislibility();
-            _fileItemsViewSelectorSearch.EnsureButtonAllFilesVislibility();
+            _fileItemsViewSelectorParameters.EnsureButtonAllFilesVisibility();
+            _fileItemsViewSelectorSearch.EnsureButtonAllFilesVisibility();
         }
 
         public void HideAllFilesButtons()
