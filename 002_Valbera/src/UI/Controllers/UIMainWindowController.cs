@@ -2447,11 +2447,11 @@ namespace Valbera.UI.Controllers
         /// </summary>
         private void _RemoveInputFilesNotMatchedByBlueprint()
         {
-            var inputFilesWithNoMathingSkill = _InputFilesNotMatchedByBlueprint();
-            if (inputFilesWithNoMathingSkill.Any())
+            var inputFilesWithNoMatchingSkill = _InputFilesNotMatchedByBlueprint();
+            if (inputFilesWithNoMatchingSkill.Any())
             {
-                AlertHelpers.ShowBlueprintNotMatching(_blueprint.Command, inputFilesWithNoMathingSkill);
-                ViewModel.InputFiles.RemoveRange(inputFilesWithNoMathingSkill);
+                AlertHelpers.ShowBlueprintNotMatching(_blueprint.Command, inputFilesWithNoMatchingSkill);
+                ViewModel.InputFiles.RemoveRange(inputFilesWithNoMatchingSkill);
             }
         }
     }
